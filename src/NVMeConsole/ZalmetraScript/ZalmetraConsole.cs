@@ -6,13 +6,10 @@ using System.Reflection.PortableExecutable;
 using System.Management;
 using System.Threading;
 using Zalmetra.Core.Hardware;
-using NVMeConsole.Configuration;
 using NVMeCraft.DataStructure;
-using NVMeCraft.KernelModule;
 using NVMeCraft.Hardware;
 using Serilog;
 using HardwareHelperLib;
-using Zalmetra.Core.Status;
 using Zalmetra.Core.Utilities;
 using NVMeCraft;
 

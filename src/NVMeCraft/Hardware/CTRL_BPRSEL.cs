@@ -1,6 +1,4 @@
 using Zalmetra.Core.Hardware;
-using Zalmetra.Core.Low;
-using static Zalmetra.Core.Low.BitOps;
 
 namespace NVMeCraft.Hardware
 {

@@ -1,5 +1,4 @@
 using Zalmetra.Core.Hardware;
-using static Zalmetra.Core.Low.BitOps;
 
 namespace NVMeCraft.Hardware
 {

@@ -1,6 +1,5 @@
 using Zalmetra.Core.Hardware;
 using System.IO;
-using static Zalmetra.Core.Low.BitOps;
 
 namespace NVMeCraft.Hardware
 {

@@ -2,11 +2,8 @@ using NVMeCraft.DataStructure;
 using System;
 using Zalmetra.Core.Utilities;
 using Zalmetra.Core.Hardware;
-using NVMeCraft.DB;
 using System.Timers;
 using static Zalmetra.Core.Utilities.Utils;
-using static Zalmetra.Core.IO.Console;
-using static Zalmetra.Core.IO.Logging;
 
 namespace NVMeCraft.Hardware
 {

@@ -1,5 +1,4 @@
 using Zalmetra.Core.Hardware;
-using Zalmetra.Core.Low;
 using NVMeCraft;
 using System;
 using System.IO;

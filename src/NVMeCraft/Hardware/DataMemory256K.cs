@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Zalmetra.Core.Utilities;
 using Zalmetra.Core.Wrapper;
 using Zalmetra.Core.Wrapper.SysCall;
-using Zalmetra.Core.Utilities.Utils;
+using static Zalmetra.Core.Utilities.Utils;
 using System.Management;
 using HardwareHelperLib;
 namespace NVMeCraft.Hardware
@@ -65,7 +65,7 @@ namespace NVMeCraft.Hardware
             // stays null, and the pattern and sector-number writers cannot be used.
             if (_logAddr != 0)
             {
-                _ustream = new UnmanagedMemoryStream((byte*)_logAddr, _size, _size, FileAccess.ReadWrite);
+                _ustream = new UnmanagedMemoryStream((byte*)_logAddr, _size, _size, System.IO.FileAccess.ReadWrite);
             }
             // A separate list page is needed only when a transfer can exceed two pages. With 513
             // pages this branch always runs, and its result replaces the status from the first

@@ -3,7 +3,6 @@ using System.Runtime;
 using System.Text;
 using System.Runtime.InteropServices;
 using Zalmetra.Core.Wrapper;
-using Zalmetra.Core.Logger;
 using Zalmetra.Core.Utilities;
 using Zalmetra.Core.Hardware;
 

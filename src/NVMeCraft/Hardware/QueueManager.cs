@@ -5,13 +5,10 @@ using NVMeCraft.DataStructure;
 using System.Threading;
 using System.Diagnostics;
 using Zalmetra.Core.Utilities;
-using NVMeCraft.DB;
-using Colorful;
 using System.Linq;
 using System.IO;
 using System.Text;
 using static Zalmetra.Core.Utilities.Utils;
-using static Zalmetra.Core.IO.Logging;
 
 namespace NVMeCraft.Hardware
 {
@@ -436,11 +433,11 @@ namespace NVMeCraft.Hardware
 						break;
 					case EnumSct.PATH_RELATED_STATUS:
 						break;
-					case EnumSct.RESERVED4:
+					case (EnumSct)4:
 						break;
-					case EnumSct.RESERVED5:
+					case (EnumSct)5:
 						break;
-					case EnumSct.RESERVED6:
+					case (EnumSct)6:
 						break;
 					case EnumSct.VENDOR_SPECIFIC:
 						break;

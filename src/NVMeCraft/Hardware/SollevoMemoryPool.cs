@@ -1,5 +1,3 @@
-using Colorful;
-using Zalmetra.Core.Logger;
 using Zalmetra.Core.Utilities;
 using Zalmetra.Core.Wrapper;
 using System;

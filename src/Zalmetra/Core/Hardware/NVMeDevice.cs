@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using NVMeCraft.ControlPanel;
 using NVMeCraft.DataStructure;
-using NVMeCraft.DB;
 using NVMeCraft.Hardware;
 using static NVMeCraft.DataStructure.SQE;
 using static NVMeCraft.Hardware.ControllerRegs;
@@ -20,7 +18,6 @@ using Zalmetra.Core.Wrapper;
 using Zalmetra.Core.Utilities;
 using NVMeCraft.Utilities;
 using static Zalmetra.Core.Utilities.Utils;
-using NVMeCraft.Wrapper;
 
 namespace Zalmetra.Core.Hardware
 {
@@ -30,7 +27,7 @@ namespace Zalmetra.Core.Hardware
         public CommandHistory commandHistory = null;
         public bool selected = false;
         public bool IsZalmetraDevice = false;
-        private System.Timers.Timer timNVMeDevice;
+        private global::System.Timers.Timer timNVMeDevice;
         public event DeviceStatusChangedHandler EvtDeviceStatusChanged;
         public event DeviceStatusChangedHandler EvtNVMeDeviceStatusChanged;
         public event DeviceStatusForMainWindowHandler EvtDeviceStatusForMainWindow;
@@ -142,7 +139,7 @@ namespace Zalmetra.Core.Hardware
             EvtControllerDisabled += ControllerDisabled;
             EvtControllerEnabled += ControllerEnabled;
 
-            timNVMeDevice = new System.Timers.Timer();
+            timNVMeDevice = new global::System.Timers.Timer();
             // Polls every 100 ms; this sets how quickly the status events and CtrlStatus follow
             // the hardware.
             timNVMeDevice.Interval = 100;
@@ -618,7 +615,7 @@ namespace Zalmetra.Core.Hardware
             }
             adminSqe.CID = (uint)sid;
             // write sqe to sq memory
-            SubmissionQueues[qid].QueueEntries[sid].ustream.Seek(0, System.IO.SeekOrigin.Begin);
+            SubmissionQueues[qid].QueueEntries[sid].ustream.Seek(0, global::System.IO.SeekOrigin.Begin);
             SubmissionQueues[qid].QueueEntries[sid].ustream.Write(adminSqe.sqeArray, 0, 64);
             //update sqeTail of Doorbell
             if (sid == SubmissionQueues[qid].QSize)

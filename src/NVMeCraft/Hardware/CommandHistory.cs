@@ -1,0 +1,10 @@
+namespace NVMeCraft.Hardware
+{
+    public class CommandHistory
+    {
+    }
+
+    public class QueueMemChunk
+    {
+    }
+}

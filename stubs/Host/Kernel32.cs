@@ -1,0 +1,7 @@
+namespace Zalmetra.Core.Wrapper.SysCall
+{
+    // Placeholder until the host-layer issue lands.
+    public static class Kernel32
+    {
+    }
+}
