@@ -2,7 +2,13 @@ namespace Zalmetra.Core.Hardware
 {
     public partial class System
     {
-        // Placeholder until the host-layer issue lands.
-        bool GetPcieBaseOffset() { throw new global::System.NotImplementedException(); }
+        /// <summary>
+        /// Always false: the ZalmetraMon driver interface has no query for the ECAM window, so the
+        /// constructor takes the base address and bus range from the ACPI MCFG table instead.
+        /// </summary>
+        bool GetPcieBaseOffset()
+        {
+            return false;
+        }
     }
 }
