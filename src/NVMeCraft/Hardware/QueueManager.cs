@@ -410,49 +410,52 @@ namespace NVMeCraft.Hardware
 			}
 		}
 
+		public string StatusString
+		{
+			get => DecodeStatus(CQE_DW0, CQE_DW1, CQE_DW2, CQE_DW3);
+		}
+
 		/// <summary>
+		/// Decodes the status of a completion given as its four dwords; CQE.StatusString shares it.
 		/// Only generic and command-specific status types produce text; every other type yields an
 		/// empty string.
 		/// </summary>
-		public string StatusString
+		public static string DecodeStatus(uint dw0, uint dw1, uint dw2, uint dw3)
 		{
-			get
+			StringBuilder sb = new StringBuilder();
+			switch ((EnumSct)((dw3 & 0x0e000000) >> 25))
 			{
-				StringBuilder sb = new StringBuilder();
-				switch ((EnumSct)CQE_SF_SCT)
-				{
-					case EnumSct.GENERIC_COMMAND_STATUS:
-						EnumGenericStatusCode enumgenericstatus = (EnumGenericStatusCode)CQE_SF_SC;
-						sb.Append(string.Format("{0}", GetEnumDescription(enumgenericstatus)));
-						break;
-					case EnumSct.COMMAND_SPECIFIC_STATUS:
-						EnumCommandSpecificStatusCode enumcommandspecific = (EnumCommandSpecificStatusCode)CQE_SF_SC;
-						sb.Append(string.Format("{0}", GetEnumDescription(enumcommandspecific)));
-						break;
-					case EnumSct.MEDIADATA_INTEGRITY_ERRORS:
-						break;
-					case EnumSct.PATH_RELATED_STATUS:
-						break;
-					case (EnumSct)4:
-						break;
-					case (EnumSct)5:
-						break;
-					case (EnumSct)6:
-						break;
-					case EnumSct.VENDOR_SPECIFIC:
-						break;
+				case EnumSct.GENERIC_COMMAND_STATUS:
+					EnumGenericStatusCode enumgenericstatus = (EnumGenericStatusCode)((dw3 & 0x01fe0000) >> 17);
+					sb.Append(string.Format("{0}", GetEnumDescription(enumgenericstatus)));
+					break;
+				case EnumSct.COMMAND_SPECIFIC_STATUS:
+					EnumCommandSpecificStatusCode enumcommandspecific = (EnumCommandSpecificStatusCode)((dw3 & 0x01fe0000) >> 17);
+					sb.Append(string.Format("{0}", GetEnumDescription(enumcommandspecific)));
+					break;
+				case EnumSct.MEDIADATA_INTEGRITY_ERRORS:
+					break;
+				case EnumSct.PATH_RELATED_STATUS:
+					break;
+				case (EnumSct)4:
+					break;
+				case (EnumSct)5:
+					break;
+				case (EnumSct)6:
+					break;
+				case EnumSct.VENDOR_SPECIFIC:
+					break;
 
-				}
-				// An all-zero completion has never been written by the controller, so no status is
-				// reported for it.
-				if ((CQE_DW0 == 0) && (CQE_DW1 == 0) && (CQE_DW2 == 0) && (CQE_DW3 == 0))
-				{
-					return "";
-				}
-				else
-				{
-					return sb.ToString();
-				}
+			}
+			// An all-zero completion has never been written by the controller, so no status is
+			// reported for it.
+			if ((dw0 == 0) && (dw1 == 0) && (dw2 == 0) && (dw3 == 0))
+			{
+				return "";
+			}
+			else
+			{
+				return sb.ToString();
 			}
 		}
 		
