@@ -107,8 +107,8 @@ namespace NVMeCraft.Hardware
                 Doorbell headDbl = completionConcumer._cQDbell;
                 while (Status && completionConcumer._status && headDbl != null)
                 {
-                    CQE cqe = QueueEntries[_head];
-                    if (cqe.P != _phase)
+                    CQE cqe;
+                    if (!QueueEntries.TryGetValue(_head, out cqe) || cqe.P != _phase)
                         break;
                     Complete(cqe);
                     _head++;
