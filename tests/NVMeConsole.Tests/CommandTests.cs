@@ -17,7 +17,6 @@ namespace NVMeConsole.Tests
         /// </summary>
         static string Run(params string[] lines)
         {
-            _ = TestHost.System;
             var output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
@@ -34,7 +33,16 @@ namespace NVMeConsole.Tests
             return output.ToString();
         }
 
-        static string Configured(params string[] lines) => Run(new[] { "SelectDevice(0)", "ConfigDevice(31, 31, 3, 63)" }.Concat(lines).ToArray());
+        /// <summary>
+        /// Runs the lines after selecting controller 0 (and configuring it).
+        /// </summary>
+        static string Selected(params string[] lines)
+        {
+            _ = TestHost.System;
+            return Run(new[] { "SelectDevice(0)" }.Concat(lines).ToArray());
+        }
+
+        static string Configured(params string[] lines) => Selected(new[] { "ConfigDevice(31, 31, 3, 63)" }.Concat(lines).ToArray());
 
         static string[] Lines(string output) => output.Split(Environment.NewLine);
 
@@ -55,9 +63,9 @@ namespace NVMeConsole.Tests
         [Fact]
         public void SelectConfigureAndListQueues()
         {
-            string output = Run("ListDevice", "SelectDevice(0)", "SelectDevice(5)", "ListDevice", "ConfigDevice(31, 31, 3, 63)",
+            string output = Selected("SelectDevice(5)", "ListDevice", "ConfigDevice(31, 31, 3, 63)",
                 "ListQueue", "ListSQE(0)", "ListCQE(0)", "ListSQE(9)");
-            Assert.Contains("Device 1", output);
+            Assert.Contains("  Device 1", output);
             Assert.Contains("Selected Device 0: Red Hat", output);
             Assert.Contains("Runtime Error: There is no device 5", output);
             Assert.Contains("* Device 0", output);
@@ -126,7 +134,7 @@ namespace NVMeConsole.Tests
         public void PCMemRoundTrip()
         {
             string path = Path.GetTempFileName();
-            string output = Run("SelectDevice(0)", "p = PCMem_Assign(8192)", "PCMem_Write32(p, 4, 7)", "PCMem_Read32(p, 4)",
+            string output = Selected("p = PCMem_Assign(8192)", "PCMem_Write32(p, 4, 7)", "PCMem_Read32(p, 4)",
                 $"PCMem_ToFile(p, \"{path}\")", "PCMem_Free(p)", "PCMem_Read32(p, 4)");
             Assert.Contains("bytes at physical 0x", output);
             Assert.Contains("7", Lines(output));
