@@ -92,11 +92,17 @@ namespace NVMeConsole.Tests
         public void IdentifyThroughSubmitTailSync()
         {
             string output = Configured("s = Sqe_GetEntry(0)", "s.OPC = 6", "s.CDW10 = 1", "DataMem_Assign(s, 4096)",
-                "c = Sqe_SubmitTailSync(s)", "Sqe_Dump(s)", "Cqe_Dump(c)", "BitAnd32(DataMem_Read32(0), 0xFFFF)", "DataMem_Dump");
+                "c = Sqe_SubmitTailSync(s)", "Sqe_Dump(s)", "Cqe_Dump(c)", "BitAnd32(DataMem_Read32(0), 0xFFFF)", "DataMem_Dump",
+                "DataMem_HumanReadable", "n = Sqe_GetEntry(0)", "n.OPC = 6", "n.NSID = 1", "DataMem_Assign(n, 4096)",
+                "c = Sqe_SubmitTailSync(n)", "DataMem_HumanReadable");
             Assert.Contains("Successful Completion", output);
             Assert.Contains("OPC   06 (Identify)", output);
             Assert.Contains(((uint)0x1B36).ToString(), Lines(output));
-            Assert.Contains("00000000: 36 1B", output);
+            Assert.Matches(@"00000010: .*Stand-in", output);
+            Assert.Matches(@"VID +: 1B36 ", output);
+            Assert.Matches(@"NN +: 1 ", output);
+            Assert.Matches(@"NSZE +: 2000 ", output);
+            Assert.Matches(@"LBAF0 +: 90000 ", output);
         }
 
         [Fact]
@@ -123,11 +129,12 @@ namespace NVMeConsole.Tests
             Configured();
             Miniscript.DataMem.dataMem = null;
             string output = Run("DataMem_Dump", "Sqe_GetEntry(9)", "x = Sqe_GetEntry(1)", "DataMem_Assign(x, 3000000)",
-                "x.OPC = 0x7F", "c = Sqe_SubmitTailSync(x)");
+                "DataMem_Assign(x, 512)", "x.OPC = 0x7F", "c = Sqe_SubmitTailSync(x)", "DataMem_HumanReadable");
             Assert.Contains("Runtime Error: No data buffer is assigned", output);
             Assert.Contains("Runtime Error: There is no submission queue 9", output);
             Assert.Contains("Runtime Error: Size 3000000 is too large", output);
             Assert.Contains("Invalid Command Opcode", output);
+            Assert.Contains("Runtime Error: Command is not successful.", output);
         }
 
         [Fact]
