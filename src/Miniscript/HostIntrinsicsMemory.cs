@@ -46,7 +46,7 @@ namespace Miniscript
             Add("DataMem_Read32", c => Read32(DataBlock(), Int(c, "offset")), "offset");
             Add("PCMem_Assign", PCMemAssign, "size");
             Add("PCMem_Dump", c => Dump(PCBlock(c)), "index");
-            Add("PCMem_Free", c => { PCBlock(c); Pool().FreePCMem(Int(c, "index")); return null; }, "index");
+            Add("PCMem_Free", PCMemFree, "index");
             Add("PCMem_FromFile", c => FromFile(PCBlock(c), Str(c, "path")), "index", "path");
             Add("PCMem_ToFile", c => ToFile(PCBlock(c), Str(c, "path")), "index", "path");
             Add("PCMem_Write32", c => Write32(PCBlock(c), Int(c, "offset"), U32(c, "value")), "index", "offset", "value");
@@ -246,6 +246,14 @@ namespace Miniscript
             PhysicallyContiguousMemory pc = Pool().PCMem_Assign(size) ?? throw new CommandError($"{size} bytes of contiguous memory could not be allocated.");
             Console.WriteLine($"PCMem {pc.Index}: {size} bytes at physical 0x{pc.PhysicalAddress:X}");
             return N(pc.Index);
+        }
+
+        static Value PCMemFree(TAC.Context c)
+        {
+            Block b = PCBlock(c);
+            Pool().FreePCMem(Int(c, "index"));
+            Console.WriteLine(b.Name + " freed");
+            return null;
         }
 
         /// <summary>
