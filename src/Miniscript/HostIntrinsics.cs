@@ -167,10 +167,19 @@ namespace Miniscript
         static Value ListQueue(NVMeDevice dev)
         {
             foreach (var q in dev.SubmissionQueues.OrderBy(p => p.Key))
-                Console.WriteLine($"SQ {q.Key,3}  size {q.Value.QSize,5}  CQ {q.Value.AssociatedCqid,3}  base 0x{q.Value.QueueEntries[0].baseAddressLog:X16}  tail {Doorbell(dev.doorbells.SQDoorbells, q.Key)}");
+                Console.WriteLine($"SQ {q.Key,3}  size {q.Value.QSize,5}  CQ {q.Value.AssociatedCqid,3}  base 0x{Base(q.Value.QueueEntries[0].ustream):X16}  tail {Doorbell(dev.doorbells.SQDoorbells, q.Key)}");
             foreach (var q in dev.CompletionQueues.OrderBy(p => p.Key))
-                Console.WriteLine($"CQ {q.Key,3}  size {q.Value.QSize,5}  head {Doorbell(dev.doorbells.CQDoorbells, q.Key)}");
+                Console.WriteLine($"CQ {q.Key,3}  size {q.Value.QSize,5}          base 0x{Base(q.Value.QueueEntries[0].ustream):X16}  head {Doorbell(dev.doorbells.CQDoorbells, q.Key)}");
             return null;
+        }
+
+        /// <summary>
+        /// The mapped address of a queue, from the stream over its slot 0.
+        /// </summary>
+        static unsafe ulong Base(UnmanagedMemoryStream slot0)
+        {
+            slot0.Seek(0, SeekOrigin.Begin);
+            return (ulong)slot0.PositionPointer;
         }
 
         static string Doorbell(System.Collections.Generic.List<Doorbell> doorbells, int qid)

@@ -160,10 +160,10 @@ namespace Miniscript
             uint tail = Tail(dev, s.Qid).Value;
             if (s.Slot != tail)
                 throw new CommandError($"Slot {s.Slot} is not the tail of submission queue {s.Qid} (tail {tail}); take a new entry with Sqe_GetEntry({s.Qid}).");
+            // Clears the slot first, which also forgets its last completion.
             WriteSqe(m, s);
             s.CID = (uint)s.Slot;
             m["CID"] = N(s.CID);
-            s.cqe = null;
             if (DataMem.dataMem != null)
             {
                 s.DataMem = DataMem.dataMem;
