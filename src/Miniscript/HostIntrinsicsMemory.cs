@@ -148,7 +148,7 @@ namespace Miniscript
         }
 
         /// <summary>
-        /// Writes the map into its slot with CID = slot, links the assigned data buffer both
+        /// Writes the map into its slot with CID = slot, links the data buffer assigned to it both
         /// ways, rings the tail doorbell over that slot and waits for the completion.
         /// </summary>
         static Value SqeSubmitTailSync(TAC.Context c)
@@ -164,7 +164,9 @@ namespace Miniscript
             WriteSqe(m, s);
             s.CID = (uint)s.Slot;
             m["CID"] = N(s.CID);
-            if (DataMem.dataMem != null)
+            // Only the buffer DataMem_Assign gave this entry, so a command without data does
+            // not take over the buffer of an earlier one.
+            if (DataMem.dataMem != null && s.PRP1 == DataMem.dataMem.PhysicalAddress)
             {
                 s.DataMem = DataMem.dataMem;
                 DataMem.dataMem.sqe = s;
@@ -225,8 +227,10 @@ namespace Miniscript
             ValMap m = MapOf(c, "sqe");
             int size = Int(c, "size");
             // GetPrp clears size bytes of the buffer before anything checks the size.
-            if (size < 1 || size > DataMemBytes)
-                throw new CommandError($"Size {size} is too large or too small; a data buffer holds 1 to {DataMemBytes} bytes.");
+            if (size < 1)
+                throw new CommandError("size must be at least 1.");
+            if (size > DataMemBytes)
+                throw new CommandError($"Size {size} is too large; a data buffer holds at most {DataMemBytes} bytes.");
             DataMemory256K buf = Pool().GetPrp(size) ?? throw new CommandError("No data buffer is free.");
             (ulong prp1, ulong prp2) = buf.GetPrp(size);
             m["PRP1"] = N(prp1);
