@@ -112,15 +112,30 @@ namespace NVMeConsole.ZalmetraScript
         }
         
         /// <summary>
-        /// Converts each whole word made of lowercase "0x" and 1 to 16 hex digits to decimal; a
-        /// word starts and ends at one of the delimiters below or at an end of a line. "0X", "0x"
-        /// inside a longer word and wider values are left alone. Example: "BitOr32(0x1, 0x10)"
-        /// becomes "BitOr32(1, 16)".
+        /// Splits on the delimiters and converts each word starting with lowercase "0x"; "0X" is
+        /// left alone. Example: "Bit(0x10,0xFF)" becomes "Bit(16,255)". Empty pieces from adjacent
+        /// delimiters never match. Values wider than 64 bits make Convert.ToUInt64 throw
+        /// OverflowException.
         /// </summary>
         internal static string HexToDecimal(string line)
         {
-            const string d = @"[, |\\()\[\]{}+\-*/?<>!~.]";
-            return Regex.Replace(line, $@"(?<=^|{d})0x[0-9a-fA-F]{{1,16}}(?=$|{d})", m => Convert.ToUInt64(m.Value, 16).ToString(), RegexOptions.Multiline);
+            char[] delimiterChars = { ',', ' ' ,'|','\\', ' ', '(', ')','[', ']', '{', '}','+','-','*','/','?','<','>','!','~','.','\r','\n' };
+
+            // find "0x" and replace
+            string[] parsedData = line.Split(delimiterChars);
+
+            foreach (var word in parsedData)
+            {
+                if (word.StartsWith("0x") && word.IsHexString())
+                {
+                    ulong myUInt64 = Convert.ToUInt64(word, 16);
+                    string myUInt64Str = $"{myUInt64}";
+                    // Only whole words are replaced, so "0x1" leaves "0x10" alone.
+                    line = Regex.Replace(line, $@"(?<![0-9A-Za-z_]){word}(?![0-9A-Za-z_])", myUInt64Str);
+                }
+            }
+
+            return line;
         }
 
         /// <summary>
