@@ -23,11 +23,6 @@ namespace Miniscript
         /// </summary>
         const int SubmitTimeoutMs = 5000;
 
-        /// <summary>
-        /// A DataMemory256K buffer holds 513 pages of 4096 bytes.
-        /// </summary>
-        const int DataMemBytes = 2101248;
-
         static readonly string[] SqeFields = { "OPC", "FUSE", "PSDT", "CID", "NSID", "MPTR", "PRP1", "PRP2", "CDW10", "CDW11", "CDW12", "CDW13", "CDW14", "CDW15" };
 
         static void AddMemoryCommands()
@@ -229,8 +224,10 @@ namespace Miniscript
             // GetPrp clears size bytes of the buffer before anything checks the size.
             if (size < 1)
                 throw new CommandError("size must be at least 1.");
-            if (size > DataMemBytes)
-                throw new CommandError($"Size {size} is too large; a data buffer holds at most {DataMemBytes} bytes.");
+            // Every buffer of the pool has the same size, the capacity of its stream.
+            long capacity = Pool().GetDatamem(0).DataStream.Capacity;
+            if (size > capacity)
+                throw new CommandError($"Size {size} is too large; a data buffer holds at most {capacity} bytes.");
             DataMemory256K buf = Pool().GetPrp(size) ?? throw new CommandError("No data buffer is free.");
             (ulong prp1, ulong prp2) = buf.GetPrp(size);
             m["PRP1"] = N(prp1);
