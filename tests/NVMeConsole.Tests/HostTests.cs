@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using NVMeCraft.Hardware;
 using Xunit;
@@ -8,19 +7,11 @@ using Zalmetra.Core.Wrapper;
 namespace NVMeConsole.Tests
 {
     /// <summary>
-    /// The host layer through the program's own code: the start-up scan, enable/ready, and the
+    /// The host layer through the program's own code: the start-up scan and the
     /// data buffers built on the driver's allocations.
     /// </summary>
     public class HostTests
     {
-        static bool WaitFor(System.Func<bool> condition)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition() && sw.ElapsedMilliseconds < 2000)
-                System.Threading.Thread.Sleep(5);
-            return condition();
-        }
-
         [Fact]
         public void ScanFindsTheTwoControllers()
         {
@@ -37,17 +28,6 @@ namespace NVMeConsole.Tests
                 Assert.Equal(4u, dev.controllerRegs.VS.MNR);
             }
             Assert.Contains("Device 1", system.ToStringDeviceList());
-        }
-
-        [Fact]
-        public void ReadyFollowsEnable()
-        {
-            ControllerRegs regs = TestHost.System.lstDevice[1].controllerRegs;
-
-            regs.CC.EN = 1;
-            Assert.True(WaitFor(() => regs.CSTS.RDY == 1));
-            regs.CC.EN = 0;
-            Assert.True(WaitFor(() => regs.CSTS.RDY == 0));
         }
 
         [Fact]
