@@ -143,8 +143,9 @@ namespace Miniscript
         }
 
         /// <summary>
-        /// Writes the map into its slot with CID = slot, links the data buffer assigned to it both
-        /// ways, rings the tail doorbell over that slot and waits for the completion.
+        /// Writes the map into its slot with CID = slot, gives it the data buffer assigned to it,
+        /// rings the tail doorbell over that slot, links the buffer back to it and waits for the
+        /// completion.
         /// </summary>
         static Value SqeSubmitTailSync(TAC.Context c)
         {
@@ -162,12 +163,10 @@ namespace Miniscript
             // Only the buffer DataMem_Assign gave this entry, so a command without data does
             // not take over the buffer of an earlier one.
             if (DataMem.dataMem != null && s.PRP1 == DataMem.dataMem.PhysicalAddress)
-            {
                 s.DataMem = DataMem.dataMem;
-                DataMem.dataMem.sqe = s;
-            }
             if (!sq.cmdLauncher.SubmmitTailSqe())
                 throw new CommandError($"Submission queue {s.Qid} is full.");
+            s.Submitted();
             var sw = Stopwatch.StartNew();
             while (s.cqe == null)
             {
