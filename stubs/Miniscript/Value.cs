@@ -15,7 +15,6 @@ namespace Miniscript
     {
         public virtual double DoubleValue() { return 0; }
         public virtual int IntValue() { return (int)DoubleValue(); }
-        public virtual uint UIntValue() { return (uint)DoubleValue(); }
         public virtual bool BoolValue() { return false; }
 
         /// <summary>
