@@ -73,6 +73,7 @@ namespace NVMeConsole.Tests
                 Assert.Equal(size, dev.CompletionQueues[id].QSize);
                 Assert.Equal(id, dev.SubmissionQueues[id].cmdLauncher._cQId);
                 Assert.Equal(id, dev.SubmissionQueues[id].cmdLauncher._sQDbell.QId);
+                Assert.Same(dev.SubmissionQueues[id].cmdLauncher._sQDbell, dev.CompletionQueues[id].completionConcumer._sQDbell);
             }
         }
 

@@ -51,12 +51,11 @@ namespace NVMeCraft.Hardware
 				}
 				);
 
-			// The submission doorbell is looked up with the completion queue id, so it is found
-			// only where both queues share an id.
+			// _sQId is the submission queue that completes here, set by its launcher's Start.
 			_sQDbell = _dev.doorbells.SQDoorbells.Find(
 				delegate (Doorbell db)
 				{
-					return db.QId == _cQId;
+					return db.QId == _sQId;
 				}
 				);
 

@@ -41,7 +41,7 @@ namespace NVMeCraft.Hardware
 			_dataSize = 0;
 			_startTime = 0;
 			_endTime = 0;
-			_stopWatch = new Stopwatch();
+			_stopWatch = Stopwatch.StartNew();
 		}
 
 		/// <summary>
@@ -76,7 +76,7 @@ namespace NVMeCraft.Hardware
 
 			_startTime = 0;
 			_endTime = 0;
-			_stopWatch = new Stopwatch();
+			_stopWatch = Stopwatch.StartNew();
 		}
 
 		public int Qid { get => _qid; set => _qid = value; }
@@ -487,8 +487,8 @@ namespace NVMeCraft.Hardware
 
 		/// <summary>
 		/// Binds the launcher to its submission queue, the completion queue that queue names, and
-		/// both doorbells. If the completion queue is not found it returns before the doorbells and
-		/// timeout are set.
+		/// both doorbells, and points that queue's consumer at this submission queue. If the
+		/// completion queue is not found it returns before the doorbells and timeout are set.
 		/// </summary>
 		public void Start()
 		{
@@ -519,6 +519,10 @@ namespace NVMeCraft.Hardware
 					return db.QId == _cQId;
 				}
 				);
+
+			// The completion queue's consumer follows the submission queue that completes on it.
+			_cQ.completionConcumer._sQId = _sQId;
+			_cQ.completionConcumer._sQDbell = _sQDbell;
 
 			//
 			//Set Timeout
