@@ -179,8 +179,9 @@ namespace NVMeCraft.Hardware
                 raw = value;
                 //lirre sur 32 bits
                 UInt32 val = _dev.hwAccess.ReadPciReg32(os, false);
-                //wrmask sur les 16 bits 
-                val = (val & 0xFFFF0000) | raw;
+                //wrmask sur les 16 bits; the status half's error bits (8, 11..15) are
+                // write-one-to-clear, so zeros go back there
+                val = (val & 0x06FF0000) | raw;
                 //Ã©criture 32 bits
                 _dev.hwAccess.WritePciReg32(os, val, false);
             }
@@ -339,6 +340,8 @@ namespace NVMeCraft.Hardware
         // wordmask
         private const ushort maskIS = 0x8
             ;
+        // The write-one-to-clear error bits: a field setter writes zeros there, except its own.
+        private const ushort maskW1C = maskDPE | maskSSE | maskRMA | maskRTA | maskSTA | maskDPD;
         #endregion
 
         // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
@@ -372,70 +375,68 @@ namespace NVMeCraft.Hardware
         public ushort DPE
         {
             get { return (ushort)((val & maskDPE) >> locDPE); }
-            // Any field setter writes the whole 16-bit status, so any error bits that are set at
-            // that moment are written back as well.
-            set { val = (ushort)(val & ~maskDPE | value << locDPE & maskDPE); }
+            set { val = (ushort)(val & ~maskW1C & ~maskDPE | value << locDPE & maskDPE); }
         }
         // SSE
         public ushort SSE
         {
             get { return (ushort)((val & maskSSE) >> locSSE); }
-            set { val = (ushort)(val & ~maskSSE | value << locSSE & maskSSE); }
+            set { val = (ushort)(val & ~maskW1C & ~maskSSE | value << locSSE & maskSSE); }
         }
         // RMA
         public ushort RMA
         {
             get { return (ushort)((val & maskRMA) >> locRMA); }
-            set { val = (ushort)(val & ~maskRMA | value << locRMA & maskRMA); }
+            set { val = (ushort)(val & ~maskW1C & ~maskRMA | value << locRMA & maskRMA); }
         }
         // RTA
         public ushort RTA
         {
             get { return (ushort)((val & maskRTA) >> locRTA); }
-            set { val = (ushort)(val & ~maskRTA | value << locRTA & maskRTA); }
+            set { val = (ushort)(val & ~maskW1C & ~maskRTA | value << locRTA & maskRTA); }
         }
         // STA
         public ushort STA
         {
             get { return (ushort)((val & maskSTA) >> locSTA); }
-            set { val = (ushort)(val & ~maskSTA | value << locSTA & maskSTA); }
+            set { val = (ushort)(val & ~maskW1C & ~maskSTA | value << locSTA & maskSTA); }
         }
         // DEVT
         public ushort DEVT
         {
             // DEVT is a two-bit field, bits 9 and 10. Values above 3 are masked off.
             get { return (ushort)((val & maskDEVT) >> 9); }
-            set { val = (ushort)(val & ~maskDEVT | value << 9 & maskDEVT); }
+            set { val = (ushort)(val & ~maskW1C & ~maskDEVT | value << 9 & maskDEVT); }
         }
         // DPD
         public ushort DPD
         {
             get { return (ushort)((val & maskDPD) >> 8); }
-            set { val = (ushort)(val & ~maskDPD | value << 8 & maskDPD); }
+            set { val = (ushort)(val & ~maskW1C & ~maskDPD | value << 8 & maskDPD); }
         }
         // FBC
         public ushort FBC
         {
             get { return (ushort)((val & maskFBC) >> 7); }
-            set { val = (ushort)(val & ~maskFBC | value << 7 & maskFBC); }
+            set { val = (ushort)(val & ~maskW1C & ~maskFBC | value << 7 & maskFBC); }
         }
         // C66
         public ushort C66
         {
             get { return (ushort)((val & maskC66) >> 5); }
-            set { val = (ushort)(val & ~maskC66 | value << 5 & maskC66); }
+            set { val = (ushort)(val & ~maskW1C & ~maskC66 | value << 5 & maskC66); }
         }
         // Capability List
         public ushort CL
         {
             get { return (ushort)((val & maskCL) >> 4); }
-            set { val = (ushort)(val & ~maskCL | value << 4 & maskCL); }
+            set { val = (ushort)(val & ~maskW1C & ~maskCL | value << 4 & maskCL); }
         }
         // Interrupt Status
         public ushort IS
         {
             get { return (ushort)((val & maskIS) >> 3); }
-            set { val = (ushort)(val & ~maskIS | value << 3 & maskIS); }
+            set { val = (ushort)(val & ~maskW1C & ~maskIS | value << 3 & maskIS); }
         }
 
 

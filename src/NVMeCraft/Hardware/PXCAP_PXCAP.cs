@@ -50,7 +50,7 @@ namespace NVMeCraft.Hardware
         private const UInt16 maskDPT = (1 << szDPT) - 1 << locDPT;
 
         private const int locVER = 0;
-        private const int szVER = 3;
+        private const int szVER = 4;
         private const UInt16 maskVER = (1 << szVER) - 1 << locVER;
 
         /// <summary>

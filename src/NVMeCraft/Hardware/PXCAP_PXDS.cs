@@ -61,6 +61,12 @@ namespace NVMeCraft.Hardware
         private const UInt16 maskCED = (1 << szCED) - 1 << locCED;
 
         /// <summary>
+        /// The four error-detected bits are write-one-to-clear, so the field setters write zeros
+        /// there except in the field being set.
+        /// </summary>
+        private const UInt16 maskW1C = maskURD | maskFED | maskNFED | maskCED;
+
+        /// <summary>
         /// This is the capability offset plus 0x0A.
         /// </summary>
         public int Offset { get => _capOffset + os; }
@@ -87,21 +93,21 @@ namespace NVMeCraft.Hardware
         // Property getters and setters operate on data object instance
 
         //Transactions Pending
-        public UInt16 TP { get => (UInt16)((val & maskTP) >> (locTP - 0)); set => val = (UInt16)((val & ~maskTP) | ((value << (locTP - 0)) & maskTP)); }
+        public UInt16 TP { get => (UInt16)((val & maskTP) >> (locTP - 0)); set => val = (UInt16)((val & ~maskW1C & ~maskTP) | ((value << (locTP - 0)) & maskTP)); }
 
         //AUX Power Detected
-        public UInt16 APD { get => (UInt16)((val & maskAPD) >> (locAPD - 0)); set => val = (UInt16)((val & ~maskAPD) | ((value << (locAPD - 0)) & maskAPD)); }
+        public UInt16 APD { get => (UInt16)((val & maskAPD) >> (locAPD - 0)); set => val = (UInt16)((val & ~maskW1C & ~maskAPD) | ((value << (locAPD - 0)) & maskAPD)); }
 
         //Unsupported Request Detected
-        public UInt16 URD { get => (UInt16)((val & maskURD) >> 3); set => val = (UInt16)((val & ~maskURD) | ((value << 3) & maskURD)); }
+        public UInt16 URD { get => (UInt16)((val & maskURD) >> 3); set => val = (UInt16)((val & ~maskW1C) | ((value << 3) & maskURD)); }
 
         //Fatal Error Detected
-        public UInt16 FED { get => (UInt16)((val & maskFED) >> 2); set => val = (UInt16)((val & ~maskFED) | ((value << 2) & maskFED)); }
+        public UInt16 FED { get => (UInt16)((val & maskFED) >> 2); set => val = (UInt16)((val & ~maskW1C) | ((value << 2) & maskFED)); }
 
         //Non-Fatal Error Detected
-        public UInt16 NFED { get => (UInt16)((val & maskNFED) >> 1); set => val = (UInt16)((val & ~maskNFED) | ((value << 1) & maskNFED)); }
+        public UInt16 NFED { get => (UInt16)((val & maskNFED) >> 1); set => val = (UInt16)((val & ~maskW1C) | ((value << 1) & maskNFED)); }
 
         //Correctable Error Detected
-        public UInt16 CED { get => (UInt16)((val & maskCED) >> 0); set => val = (UInt16)((val & ~maskCED) | ((value << 0) & maskCED)); }
+        public UInt16 CED { get => (UInt16)((val & maskCED) >> 0); set => val = (UInt16)((val & ~maskW1C) | ((value << 0) & maskCED)); }
     }
 }
