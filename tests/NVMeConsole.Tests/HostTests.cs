@@ -49,6 +49,9 @@ namespace NVMeConsole.Tests
             Assert.True(ZalmetraMonWrapper.MapPhysicalToVirtual(list, 16, ref log));
             Assert.Equal(phy + 4096, *(ulong*)log);
             Assert.Equal(phy + 8192, *(ulong*)(log + 8));
+            // A request beyond the buffer gets no PRPs and leaves the transfer size as it was.
+            Assert.Equal((0UL, 0UL), mem.GetPrp(3000000));
+            Assert.Equal(3 * 4096, mem.Size);
             pool.Free();
         }
     }

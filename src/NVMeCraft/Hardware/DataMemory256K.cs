@@ -76,7 +76,8 @@ namespace NVMeCraft.Hardware
             }
         }
         /// <summary>
-        /// Clearing _logAddr makes a second call do nothing. Only the main buffer is released here.
+        /// Clearing _logAddr and _logAddrPrp2 makes a second call do nothing. Releases the main
+        /// buffer and the list page.
         /// </summary>
         public void Free()
         {
@@ -84,6 +85,11 @@ namespace NVMeCraft.Hardware
             {
                 ZalmetraMonWrapper.MemFree(_logAddr, (uint)_size);
                 _logAddr = 0;
+            }
+            if (_logAddrPrp2 != 0)
+            {
+                ZalmetraMonWrapper.MemFree(_logAddrPrp2, (uint)_pageSize);
+                _logAddrPrp2 = 0;
             }
         }
         public int Index
@@ -219,12 +225,13 @@ namespace NVMeCraft.Hardware
                                 else
                                 {
                                     // In these patterns, a final chunk that is exactly 512 bytes
-                                    // also gets its tag. The binary patterns write no tag in the
+                                    // also gets its tag, followed by the source minus its last 4
+                                    // bytes as above. The binary patterns write no tag in the
                                     // final chunk.
                                     if (remSize == 512)
                                         _ustream.Write(BitConverter.GetBytes((uint)(1)), 0, 4);
 
-                                    _ustream.Write(Constants.ZerosData, 0, remSize);
+                                    _ustream.Write(Constants.ZerosData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -255,7 +262,7 @@ namespace NVMeCraft.Hardware
                                     if (remSize == 512)
                                         _ustream.Write(BitConverter.GetBytes((uint)(2)), 0, 4);
 
-                                    _ustream.Write(Constants.OnesData, 0, remSize);
+                                    _ustream.Write(Constants.OnesData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -285,7 +292,7 @@ namespace NVMeCraft.Hardware
                                     if (remSize == 512)
                                         _ustream.Write(BitConverter.GetBytes((uint)(3)), 0, 4);
 
-                                    _ustream.Write(Constants.SequantialData, 0, remSize);
+                                    _ustream.Write(Constants.SequantialData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -315,7 +322,7 @@ namespace NVMeCraft.Hardware
                                     if (remSize == 512)
                                         _ustream.Write(BitConverter.GetBytes((uint)(5)), 0, 4);
 
-                                    _ustream.Write(Constants.RandomData1, 0, (int)remSize);
+                                    _ustream.Write(Constants.RandomData1, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -345,7 +352,7 @@ namespace NVMeCraft.Hardware
                                     if (remSize == 512)
                                         _ustream.Write(BitConverter.GetBytes((uint)(6)), 0, 4);
 
-                                    _ustream.Write(Constants.RandomData2, 0, (int)remSize);
+                                    _ustream.Write(Constants.RandomData2, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -644,17 +651,18 @@ namespace NVMeCraft.Hardware
 
         /// <summary>
         /// Returns the PRP1 and PRP2 addresses for a transfer of byteSize bytes from the start of
-        /// the buffer. (0, 0) means the request is larger than the buffer.
+        /// the buffer and makes byteSize the transfer size. (0, 0) means the request is larger
+        /// than the buffer.
         /// </summary>
         public unsafe (ulong, ulong) GetPrp(int byteSize)
         {
             // Rounds up to whole pages. For example, 8192 gives 2 and 8193 gives 3.
             int req = ((byteSize % _pageSize) == 0) ? (byteSize / _pageSize) : ((byteSize / _pageSize) + 1);
-            // Recorded before the size check, so a request that is too large still changes the
-            // size used by the fill and stamp methods.
-            _allocedSize = byteSize;
+            // Recorded only after the size check, so a request that is too large keeps the size
+            // used by the fill and stamp methods.
             if (req > _sizeInPage)
                 return (0, 0);
+            _allocedSize = byteSize;
             ulong prp1 = 0;
             ulong prp2 = 0;
 

@@ -59,6 +59,8 @@ namespace NVMeCraft.Hardware
                 // otherwise we waste the ZalmetraMem resource
                 if (_phyAddrBuffer % (ulong)_pageSize != 0)
                 {
+                    if (_status)
+                        ZalmetraMonWrapper.MemFree(_logAddrBuffer, (ulong)_sizeInByte);
                     _status = false;
                 }
 
@@ -86,8 +88,6 @@ namespace NVMeCraft.Hardware
         // constructor 2 : with byte array for writing
         public DataPointer(String deviceBDF, Byte[] buffer, String prpOrSgl = "PRP")
         {
-            // This constructor does not set _status, so Status stays false even after a successful
-            // allocation.
             _pageSize = 4096 * 1;
             _deviceBDF = "";
             lockObject = new Object();
@@ -103,6 +103,7 @@ namespace NVMeCraft.Hardware
             {
                 if (ZalmetraMonWrapper.MemAlloc((ulong)_sizeInByte, ref _phyAddrBuffer, ref _logAddrBuffer))
                 {
+                    _status = true;
                     // Only buffer.Length bytes are copied; the rest of the last page keeps
                     // whatever the allocator left there.
                     Marshal.Copy(buffer, 0, (IntPtr)_logAddrBuffer, buffer.Length);
@@ -122,6 +123,13 @@ namespace NVMeCraft.Hardware
 
         private unsafe void BuildUpPrpList()
         {
+            // One list page holds 512 entries, so a buffer of more than 513 pages cannot be
+            // described and the pointer fails.
+            if (_sizeInPage - 1 > _pageSize / 8)
+            {
+                _status = false;
+                return;
+            }
             lock (lockObject)
             {
                 bool ret = ZalmetraMonWrapper.MemAlloc((ulong)_pageSize, ref _phyAddrPrpList, ref _logAddrPrpList);
@@ -134,6 +142,7 @@ namespace NVMeCraft.Hardware
                 // have to consider a situation where MemAlloc is not available anymore
                 if (!ret)
                 {
+                    _status = false;
                     _phyAddrPrpList = 0; _logAddrPrpList = 0;
                     return;
                 }
@@ -143,7 +152,7 @@ namespace NVMeCraft.Hardware
             if (_phyAddrPrpList != (ulong)0)
             {
                 // Writes _sizeInPage - 1 eight-byte entries, e.g. 4 pages gives entries for
-                // base+4096, base+8192 and base+12288. A single 4096-byte page holds 512 entries.
+                // base+4096, base+8192 and base+12288.
                 for (int i = _sizeInPage - 1, idx = 0; idx < i; idx++)
                 {
                     *(UInt64*)(_logAddrPrpList + ((UInt64)idx * 8)) = (UInt64)_phyAddrBuffer + (UInt64)_pageSize * (UInt64)(idx + 1);
@@ -178,6 +187,8 @@ namespace NVMeCraft.Hardware
         public override string ToString()
         {
             var sb = new StringBuilder();
+            if (_logAddrBuffer == 0)
+                return sb.ToString();
 
             Byte[] dataBuffer = new Byte[_sizeInByte];
             Marshal.Copy((IntPtr)_logAddrBuffer, dataBuffer, 0, _sizeInByte);

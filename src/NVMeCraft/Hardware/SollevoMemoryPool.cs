@@ -154,7 +154,7 @@ namespace NVMeCraft.Hardware
                     if (dataMemPool_0._items.Count != 0)
                     {
                         item = dataMemPool_0.Get();
-                        item.Size = byteSize;
+                        item.GetPrp(byteSize);
                         item.Tag = _tag;
                         item.Clear();
                         dataMemPool_1.Release(item);
@@ -166,7 +166,7 @@ namespace NVMeCraft.Hardware
                     if (dataMemPool_1._items.Count != 0)
                     {
                         item = dataMemPool_1.Get();
-                        item.Size = byteSize;
+                        item.GetPrp(byteSize);
                         item.Tag = _tag;
                         item.Clear();
                         dataMemPool_0.Release(item);
@@ -239,8 +239,10 @@ namespace NVMeCraft.Hardware
 
         public void Reverse()
         {
-            // Enumerable.Reverse returns a new sequence and leaves the queue unchanged.
-            _items.Reverse();
+            // Enumerable.Reverse returns a new sequence, so the queue is refilled from it.
+            T[] items = _items.Reverse().ToArray();
+            _items.Clear();
+            foreach (var item in items) _items.Enqueue(item);
         }
     }
 
