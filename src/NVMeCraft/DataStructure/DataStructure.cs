@@ -274,7 +274,7 @@ namespace NVMeCraft.DataStructure
         [Description("Doorbell Buffer Config")]
         Doorbell_Buffer_Config = 0x7C,
         [Description("Fabrics Commands")]
-        Fabrics_Commands = 0x7C,
+        Fabrics_Commands = 0x7F,
         /// <summary>
         /// Opcodes from 0x80 on are admin commands tied to the I/O command set.
         /// </summary>
