@@ -134,6 +134,24 @@ namespace NVMeConsole.Tests
         }
 
         [Fact]
+        public void DeletedQueuesAreReleasedWithOneEventEach()
+        {
+            NVMeDevice dev = Select();
+            dev.SetupNVMeDevice(31, 31, 3, 63);
+            SubmissionQueue sq = dev.SubmissionQueues[4];
+            CompletionQueue cq = dev.CompletionQueues[4];
+            int sqEvents = 0, cqEvents = 0;
+            dev.EvtDeleteIoSubmQIssued += q => sqEvents++;
+            dev.EvtDeleteIoCompQIssued += q => cqEvents++;
+
+            Wait(Submit(dev, 0, (uint)EnumAdminCdw0Opcode.Delete_IO_Submission_Queue, s => s.CDW10 = 4));
+            Wait(Submit(dev, 0, (uint)EnumAdminCdw0Opcode.Delete_IO_Completion_Queue, s => s.CDW10 = 4));
+            Assert.Equal((1, 1), (sqEvents, cqEvents));
+            Assert.False(dev.SubmissionQueues.ContainsKey(4) || dev.CompletionQueues.ContainsKey(4));
+            Assert.False(sq.Status || cq.Status || cq.completionConcumer._status);
+        }
+
+        [Fact]
         public void QueueWrapsPastItsLastSlot()
         {
             NVMeDevice dev = Select();

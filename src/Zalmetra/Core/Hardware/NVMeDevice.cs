@@ -794,11 +794,6 @@ namespace Zalmetra.Core.Hardware
             if (qIdToDelete == 0)
                 return;
 
-            if (EvtDeleteIoSubmQIssued != null)
-            {
-                EvtDeleteIoSubmQIssued(qIdToDelete);
-            }
-
             var sqDB = doorbells.SQDoorbells.SingleOrDefault(r => r.QId == qIdToDelete);
             if (sqDB != null)
             {
@@ -815,7 +810,7 @@ namespace Zalmetra.Core.Hardware
                     SQE sEntry = null;
                     olsQ.QueueEntries.TryRemove(j, out sEntry);
                 }
-
+                olsQ.ReleaseQueue();
             }
 
 
@@ -833,11 +828,6 @@ namespace Zalmetra.Core.Hardware
             if (qIdToDelete == 0)
                 return;
 
-            if (EvtDeleteIoCompQIssued != null)
-            {
-                EvtDeleteIoCompQIssued(qIdToDelete);
-            }
-
             var cqDB = doorbells.CQDoorbells.Find(r => r.QId == qIdToDelete);
             if (cqDB != null)
             {
@@ -848,14 +838,17 @@ namespace Zalmetra.Core.Hardware
             CompletionQueue oldQ = null;
             if (CompletionQueues.TryRemove(qIdToDelete, out oldQ))
             {
-
+                // Stopped and given 5 ms before Dispose, as in IoCompletionQCreated.
+                oldQ.completionConcumer.Stop();
+                Utils.Wait(5);
+                oldQ.completionConcumer.Dispose();
                 for (int j = 0; j < oldQ.QSize; j++)
                 {
                     // remove all cqeQEntries
                     CQE sEntry = null;
                     oldQ.QueueEntries.TryRemove(j, out sEntry);
                 }
-
+                oldQ.ReleaseQueue();
             }
 
             if (EvtDeleteIoCompQIssued != null)
