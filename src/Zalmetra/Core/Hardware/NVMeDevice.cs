@@ -50,7 +50,7 @@ namespace Zalmetra.Core.Hardware
         public int CmbBlockSize = 0;
         public ulong PmrBaseAddressPhy = 0;
         public ulong PmrBaseAddressLog = 0;
-        public int PmrBlockSize = 0;
+        public long PmrBlockSize = 0;
         public ConcurrentDictionary<int, SubmissionQueue> SubmissionQueues = new ConcurrentDictionary<int, SubmissionQueue>();
         public ConcurrentDictionary<int, CompletionQueue> CompletionQueues = new ConcurrentDictionary<int, CompletionQueue>();
         public QueueMemChunk DataMemPool = null;
@@ -88,7 +88,7 @@ namespace Zalmetra.Core.Hardware
         private object lockAdminSubmit = new object();
         private const int maxQCount = 9;
         public AdminQueueWatcher adminQueueWatcher;
-        private  bool _UpdateDeviceStatus = false;
+        private  bool _UpdateDeviceStatus = true;
 
         private  uint _nvmeStatus = 0;
         public unsafe NVMeDevice(ulong phyAddr, byte b, byte d, byte f)
@@ -175,7 +175,7 @@ namespace Zalmetra.Core.Hardware
                 
             }
             // Turns polling on whether or not the pool was created.
-            timNVMeDevice.Enabled = true;
+            UpdateDeviceStatus = true;
         }
 
         public void Disabled()
@@ -186,7 +186,7 @@ namespace Zalmetra.Core.Hardware
         public void FreeNVMeDeviceResources()
         {
             // Polling is stopped before the pool is freed.
-            timNVMeDevice.Enabled = false;
+            UpdateDeviceStatus = false;
             if (IsZalmetraNVMeDevice())
             {
                 if(memoryPool!=null)
@@ -374,8 +374,7 @@ namespace Zalmetra.Core.Hardware
         
         public void SetupNVMeDevice(int asqSize, int acqSize, int numOfIoq, int ioqSize)
         { 
-            // Works on the globally selected device, which need not be this instance.
-            NVMeDevice nd = NVMeConsole.Program.selectedNVMeDevice;
+            NVMeDevice nd = this;
             if (nd == null)
                 return;
             // These sizes are zero-based because they go straight into AQA. asqSize 31 means 32
@@ -525,7 +524,7 @@ namespace Zalmetra.Core.Hardware
             {
                 k = 1024 * 1024*1024;//GB
             }
-            PmrBlockSize = (int)(controllerRegs.PMREBS.PMRWBZ) * k;
+            PmrBlockSize = (long)(controllerRegs.PMREBS.PMRWBZ) * k;
             return ZalmetraMonWrapper.MapPhysicalToVirtual(PmrBaseAddressPhy, (ulong)PmrBlockSize, ref PmrBaseAddressLog);
         }
         public unsafe uint ReadPMR32(int offset)
@@ -580,13 +579,13 @@ namespace Zalmetra.Core.Hardware
 
         public ErrorCode DoOneCmdSynchronous()
         {
-            // The dictionary indexer throws when the key is missing, so the null test below
-            // catches only stored null values. The doorbell lists are indexed by position, not by
-            // QId.
-            SubmissionQueue sq = SubmissionQueues[0];
-            CompletionQueue cq = CompletionQueues[0];
-            Doorbell lastSqDBL = doorbells.SQDoorbells[0];
-            Doorbell lastCqDBL = doorbells.CQDoorbells[0];
+            // Each lookup gives null when the admin queue or its doorbell does not exist yet.
+            SubmissionQueue sq = null;
+            CompletionQueue cq = null;
+            SubmissionQueues.TryGetValue(0, out sq);
+            CompletionQueues.TryGetValue(0, out cq);
+            Doorbell lastSqDBL = doorbells.SQDoorbells.Find(db => db.QId == 0);
+            Doorbell lastCqDBL = doorbells.CQDoorbells.Find(db => db.QId == 0);
             //controller 未起動
             if (sq == null || cq == null || lastSqDBL == null || lastCqDBL == null)
             {
@@ -618,7 +617,7 @@ namespace Zalmetra.Core.Hardware
             SubmissionQueues[qid].QueueEntries[sid].ustream.Seek(0, global::System.IO.SeekOrigin.Begin);
             SubmissionQueues[qid].QueueEntries[sid].ustream.Write(adminSqe.sqeArray, 0, 64);
             //update sqeTail of Doorbell
-            if (sid == SubmissionQueues[qid].QSize)
+            if (sid == SubmissionQueues[qid].QSize - 1)
             {
                 doorbells.SQDoorbells[qid].Value = 0;
             }
@@ -636,7 +635,7 @@ namespace Zalmetra.Core.Hardware
                 if (CompletionQueues[qid].QueueEntries[cid].CID == adminSqe.CID)
                 {
                     //update  cqHeadDoorbell
-                    if (cid == CompletionQueues[qid].QSize)
+                    if (cid == CompletionQueues[qid].QSize - 1)
                     {
                         doorbells.CQDoorbells[qid].Value = 0;
                     }
@@ -1052,10 +1051,10 @@ namespace Zalmetra.Core.Hardware
         }
 
         /// <summary>
-        /// The timer is switched off on entry and back on at the end so that runs never overlap.
-        /// Otherwise System.Timers.Timer raises Elapsed again on another pool thread while a slow
-        /// run is still going. If anything in here throws, the last line is skipped and polling
-        /// stays off.
+        /// The timer is switched off on entry and back on at the end, unless UpdateDeviceStatus was
+        /// turned off meanwhile, so that runs never overlap. Otherwise System.Timers.Timer raises
+        /// Elapsed again on another pool thread while a slow run is still going. If anything in
+        /// here throws, the last line is skipped and polling stays off.
         /// </summary>
         private void timNVMeDevice_Elapsed(object sender, EventArgs e)
         {
@@ -1129,7 +1128,7 @@ namespace Zalmetra.Core.Hardware
             #endregion
 
 
-            timNVMeDevice.Enabled = true;
+            timNVMeDevice.Enabled = _UpdateDeviceStatus;
         }
         public delegate void DeviceStatusChangedHandler(NVMeDevice dev, bool devStatus);
         public delegate void DeviceStatusForMainWindowHandler(NVMeDevice dev, uint devStatus);
@@ -1246,10 +1245,13 @@ namespace Zalmetra.Core.Hardware
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!disposed)
+            if (!disposed && disposing)
             {
                 // Release the managed resources you added in
                 // this derived class here.
+                _UpdateDeviceStatus = false;
+                timNVMeDevice?.Dispose();
+                logger?.Dispose();
             }
             disposed = true;
         }
