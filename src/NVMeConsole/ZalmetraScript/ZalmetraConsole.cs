@@ -68,14 +68,14 @@ namespace NVMeConsole.ZalmetraScript
                 {
                     input = ReadLine.Read("> ");
                 }
+                if (input == null) break;
+
                 // Blank or whitespace-only lines are kept out of history.
                 if (input.Trim() != "")
                 {
                     history.Add(input);
                     ReadLine.AddHistory(history.ToArray());
                 }
-
-                if (input == null) break;
                 
                 // Only the exact text "exit" matches. It frees resources on every Zalmetra NVMe
                 // device in the system list, not just the selected one.

@@ -17,7 +17,7 @@ namespace PCIeMem.Utilities
             // StreamReader throws ArgumentNullException.
             string resourceName = "NVMeConsole.pci.ids";
 
-            StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(resourceName));
+            using StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(resourceName));
             while (true)
             {
                 string strLine = sr.ReadLine();

@@ -38,13 +38,15 @@ namespace Zalmetra.Core.Hardware
         public System()
         {
             nSelectedDevice = -1;
-            // The scan reads through pcieVirBaseAddress, so it must run after the map and before
-            // the unmap.
+            // The scan reads through pcieVirBaseAddress, so it runs only after a successful map
+            // and before the unmap.
             if (GetPcieBaseOffset())
             {
-                MapPcieAllRange();
-                SearchNVMeDevice(pcieBusStart, pcieBusEnd);
-                UnMapPcieAllRange();
+                if (MapPcieAllRange())
+                {
+                    SearchNVMeDevice(pcieBusStart, pcieBusEnd);
+                    UnMapPcieAllRange();
+                }
             }
             else
             {
@@ -61,9 +63,11 @@ namespace Zalmetra.Core.Hardware
                     pcieBusStart = mcfg.BusStart;
                     pcieBusEnd = mcfg.BusEnd;
 
-                    MapPcieAllRange();
-                    SearchNVMeDevice(pcieBusStart, pcieBusEnd);
-                    UnMapPcieAllRange();
+                    if (MapPcieAllRange())
+                    {
+                        SearchNVMeDevice(pcieBusStart, pcieBusEnd);
+                        UnMapPcieAllRange();
+                    }
                 }
             }
             logOutputQueue = new FixedSizedQueue<string>(100);
