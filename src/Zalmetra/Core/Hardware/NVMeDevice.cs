@@ -375,8 +375,6 @@ namespace Zalmetra.Core.Hardware
         public void SetupNVMeDevice(int asqSize, int acqSize, int numOfIoq, int ioqSize)
         { 
             NVMeDevice nd = this;
-            if (nd == null)
-                return;
             // These sizes are zero-based because they go straight into AQA. asqSize 31 means 32
             // entries of 64 bytes, 2048 bytes; acqSize 31 means 32 entries of 16 bytes, 512 bytes.
             int acqSizeInByte = (acqSize + 1) * 16;
