@@ -26,10 +26,10 @@ namespace NVMeCraft.Hardware
         }
         #region Constantes
         // default value 0
-        private const int locDID = 16; // loc bits supÃ©rieur
+        private const int locDID = 16; // loc bits supérieur
         private const int szDID = 16; //nb de bits
         private const UInt64 maskDID = 0xFFFF0000; //bits du mot utiles
-        private const int locVID = 0; // loc bits infÃ©rieur
+        private const int locVID = 0; // loc bits inférieur
         private const int szVID = 16; //nb de bits
         private const UInt64 maskVID = 0x0000FFFF; //bits du mot utiles
         #endregion
@@ -158,7 +158,7 @@ namespace NVMeCraft.Hardware
         private const UInt16 maskIOSE = 0x1;
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -182,7 +182,7 @@ namespace NVMeCraft.Hardware
                 //wrmask sur les 16 bits; the status half's error bits (8, 11..15) are
                 // write-one-to-clear, so zeros go back there
                 val = (val & 0x06FF0000) | raw;
-                //Ã©criture 32 bits
+                //écriture 32 bits
                 _dev.hwAccess.WritePciReg32(os, val, false);
             }
         }
@@ -344,7 +344,7 @@ namespace NVMeCraft.Hardware
         private const ushort maskW1C = maskDPE | maskSSE | maskRMA | maskRTA | maskSTA | maskDPD;
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -465,7 +465,7 @@ namespace NVMeCraft.Hardware
         private const byte maskRID = 0xFF; // 16 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -526,7 +526,7 @@ namespace NVMeCraft.Hardware
         private const uint maskPI = 0xFF; // 8 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -599,7 +599,7 @@ namespace NVMeCraft.Hardware
         private const byte maskCLS = 0xFF; // 16 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -644,7 +644,7 @@ namespace NVMeCraft.Hardware
         private const byte maskMLT = 0xFF; // 16 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -696,7 +696,7 @@ namespace NVMeCraft.Hardware
         private const byte maskHL = 0x7F; // 127 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -756,7 +756,7 @@ namespace NVMeCraft.Hardware
         private const byte maskCC = 0xF; // 15 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -829,7 +829,7 @@ namespace NVMeCraft.Hardware
         private const uint maskRTE = 0x1; // 1 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -903,7 +903,7 @@ namespace NVMeCraft.Hardware
         private const uint maskBA = 0xFFFFFFFF; // 32 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -957,7 +957,7 @@ namespace NVMeCraft.Hardware
         private const uint maskRTE = 0x1; // 1 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -1007,7 +1007,7 @@ namespace NVMeCraft.Hardware
             ustream = new UnmanagedMemoryStream((byte*)(void*)p, size, size, FileAccess.ReadWrite);
         }
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -1042,7 +1042,7 @@ namespace NVMeCraft.Hardware
             ustream = new UnmanagedMemoryStream((byte*)(void*)p, size, size, FileAccess.ReadWrite);
         }
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -1077,7 +1077,7 @@ namespace NVMeCraft.Hardware
             ustream = new UnmanagedMemoryStream((byte*)(void*)p, size, size, FileAccess.ReadWrite);
         }
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -1112,7 +1112,7 @@ namespace NVMeCraft.Hardware
             ustream = new UnmanagedMemoryStream((byte*)(void*)p, size, size, FileAccess.ReadWrite);
         }
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot
@@ -1161,7 +1161,7 @@ namespace NVMeCraft.Hardware
         private const uint maskSSVID = 0xFFFF; // 16 Valeur
         #endregion
 
-        // offset dans l'espace mÃ©moire PCIe, valeur dÃ©finie suivantPCIe spec
+        // offset dans l'espace mémoire PCIe, valeur définie suivantPCIe spec
         public int os;
 
         // taille en octets du mot

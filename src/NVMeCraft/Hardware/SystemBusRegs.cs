@@ -118,7 +118,7 @@ namespace NVMeCraft.Hardware
             }
         }
 
-        // Les controller registers sont allouÃ©s Ã  partir d'une base localisÃ©e en MUBAR et MLBAR.
+        // Les controller registers sont alloués à partir d'une base localisée en MUBAR et MLBAR.
         // la MSB de MLBAR indique la taille. 
         public ulong GetControllerRegBaseAddress()
         {
