@@ -97,7 +97,7 @@ namespace NVMeConsole.Tests
                 "c = Sqe_SubmitTailSync(n)", "DataMem_HumanReadable");
             Assert.Contains("Successful Completion", output);
             Assert.Contains("OPC   06 (Identify)", output);
-            Assert.Contains(((uint)0x1B36).ToString(), Lines(output));
+            Assert.Contains(0x1B36.ToString(), Lines(output));
             Assert.Matches(@"00000010: .*Stand-in", output);
             Assert.Matches(@"VID +: 1B36 ", output);
             Assert.Matches(@"NN +: 1 ", output);

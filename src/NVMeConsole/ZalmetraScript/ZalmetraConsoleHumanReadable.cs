@@ -60,7 +60,7 @@ namespace NVMeConsole.ZalmetraScript
                     {
                         // The stream spans Size bytes from the buffer's address, with length and
                         // capacity both Size.
-                        ms = new UnmanagedMemoryStream((byte*)datamem.LogicalAddress, (Int64)datamem.Size, (Int64)datamem.Size, FileAccess.ReadWrite);
+                        ms = new UnmanagedMemoryStream((byte*)datamem.LogicalAddress, datamem.Size, datamem.Size, FileAccess.ReadWrite);
                     }
 
                     WriteResults(schema.Parse(ms));
@@ -79,7 +79,7 @@ namespace NVMeConsole.ZalmetraScript
                     UnmanagedMemoryStream ms = null;
                     if (datamem.LogicalAddress != 0)
                     {
-                        ms = new UnmanagedMemoryStream((byte*)datamem.LogicalAddress, (Int64)datamem.Size, (Int64)datamem.Size, FileAccess.ReadWrite);
+                        ms = new UnmanagedMemoryStream((byte*)datamem.LogicalAddress, datamem.Size, datamem.Size, FileAccess.ReadWrite);
                     }
 
                     WriteResults(schema.Parse(ms));

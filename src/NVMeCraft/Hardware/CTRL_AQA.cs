@@ -61,7 +61,7 @@ namespace NVMeCraft.Hardware
                 // The RDY check here returns before 'val' is read; 'val' then checks RDY again
                 // before writing.
                 if (_dev.controllerRegs.CSTS.RDY == 1) return;
-                val = (uint)((val & ~maskACQS) | ((value << locACQS) & maskACQS));
+                val = (val & ~maskACQS) | ((value << locACQS) & maskACQS);
             }
         }
 
@@ -81,7 +81,7 @@ namespace NVMeCraft.Hardware
             set
             {
                 if (_dev.controllerRegs.CSTS.RDY == 1) return;
-                val = (uint)((val & ~maskASQS) | ( value & maskASQS));
+                val = (val & ~maskASQS) | ( value & maskASQS);
             }
         }
     }

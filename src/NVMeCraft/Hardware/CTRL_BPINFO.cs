@@ -73,7 +73,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskBRS) | ((value << locBRS) & maskBRS));
+                val = (val & ~maskBRS) | ((value << locBRS) & maskBRS);
             }
         }
 
@@ -92,7 +92,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskBPSZ) | (value & maskBPSZ));
+                val = (val & ~maskBPSZ) | (value & maskBPSZ);
             }
         }
     }

@@ -54,7 +54,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskBPID) | ((value << locBPID) & maskBPID));
+                val = (val & ~maskBPID) | ((value << locBPID) & maskBPID);
             }
         }
 
@@ -74,7 +74,7 @@ namespace NVMeCraft.Hardware
             set
             {
                 // Only the low 20 bits of value are kept, e.g. 0x10_0001 becomes 0x1.
-                val = (uint)((val & ~maskBPROF) | ((value << locBPROF) & maskBPROF));
+                val = (val & ~maskBPROF) | ((value << locBPROF) & maskBPROF);
             }
         }
 
@@ -93,7 +93,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskBPRSZ) | (value & maskBPRSZ));
+                val = (val & ~maskBPRSZ) | (value & maskBPRSZ);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace NVMeCraft.Hardware
             {
                 // Only the low 4 bits of value are kept; the other fields are rewritten with the
                 // values just read.
-                val = (uint)((val & ~maskIOCQES) | ((value << locIOCQES) & maskIOCQES));
+                val = (val & ~maskIOCQES) | ((value << locIOCQES) & maskIOCQES);
             }
         }
 
@@ -69,7 +69,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskIOSQES) | ((value << locIOSQES) & maskIOSQES));
+                val = (val & ~maskIOSQES) | ((value << locIOSQES) & maskIOSQES);
             }
         }
 
@@ -88,7 +88,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskSHN) | ((value << locSHN) & maskSHN));
+                val = (val & ~maskSHN) | ((value << locSHN) & maskSHN);
             }
         }
 
@@ -107,7 +107,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskAMS) | ((value << locAMS) & maskAMS));
+                val = (val & ~maskAMS) | ((value << locAMS) & maskAMS);
             }
         }
 
@@ -125,7 +125,7 @@ namespace NVMeCraft.Hardware
             }
             set
             {
-                val = (uint)((val & ~maskMPS) | ((value << locMPS) & maskMPS));
+                val = (val & ~maskMPS) | ((value << locMPS) & maskMPS);
             }
         }
 
@@ -144,7 +144,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCSS) | ((value << locCSS) & maskCSS));
+                val = (val & ~maskCSS) | ((value << locCSS) & maskCSS);
             }
         }
 
@@ -171,7 +171,7 @@ namespace NVMeCraft.Hardware
 
                 // Only bit 0 of value is written; the rest of the register is preserved from a
                 // fresh read.
-                val = (uint)((val & ~maskEN) | (value & maskEN));
+                val = (val & ~maskEN) | (value & maskEN);
             }
         }
 

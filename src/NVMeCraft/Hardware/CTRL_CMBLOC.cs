@@ -52,7 +52,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskOFST) | ((value << locOFST) & maskOFST));
+                val = (val & ~maskOFST) | ((value << locOFST) & maskOFST);
             }
         }
 
@@ -72,7 +72,7 @@ namespace NVMeCraft.Hardware
             set
             {
                 // Only bit 0 of value lands in the field; every other field is rewritten as read.
-                val = (uint)((val & ~maskCQDA) | ((value << locCQDA) & maskCQDA));
+                val = (val & ~maskCQDA) | ((value << locCQDA) & maskCQDA);
             }
         }
 
@@ -91,7 +91,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCDMMMS) | ((value << locCDMMMS) & maskCDMMMS));
+                val = (val & ~maskCDMMMS) | ((value << locCDMMMS) & maskCDMMMS);
             }
         }
 
@@ -110,7 +110,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCDPCILS) | ((value << locCDPCILS) & maskCDPCILS));
+                val = (val & ~maskCDPCILS) | ((value << locCDPCILS) & maskCDPCILS);
             }
         }
 
@@ -129,7 +129,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCDPMLS) | ((value << locCDPMLS) & maskCDPMLS));
+                val = (val & ~maskCDPMLS) | ((value << locCDPMLS) & maskCDPMLS);
             }
         }
 
@@ -148,7 +148,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCQPDS) | ((value << locCQPDS) & maskCQPDS));
+                val = (val & ~maskCQPDS) | ((value << locCQPDS) & maskCQPDS);
             }
         }
 
@@ -167,7 +167,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCQMMS) | ((value << locCQMMS) & maskCQMMS));
+                val = (val & ~maskCQMMS) | ((value << locCQMMS) & maskCQMMS);
             }
         }
 
@@ -186,7 +186,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskBIR) | (value & maskBIR));
+                val = (val & ~maskBIR) | (value & maskBIR);
             }
         }
     }

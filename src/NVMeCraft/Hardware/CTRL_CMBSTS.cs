@@ -51,7 +51,7 @@ namespace NVMeCraft.Hardware
             set
             {
                 // Only bit 0 of value is used; bits 1..31 are written back as just read.
-                val = (uint)((val & ~maskCBAI) | (value & maskCBAI));
+                val = (val & ~maskCBAI) | (value & maskCBAI);
             }
         }
     }

@@ -52,7 +52,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskSZ) | ((value << locSZ) & maskSZ));
+                val = (val & ~maskSZ) | ((value << locSZ) & maskSZ);
             }
         }
 
@@ -71,7 +71,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskSZU) | ((value << locSZU) & maskSZU));
+                val = (val & ~maskSZU) | ((value << locSZU) & maskSZU);
             }
         }
 
@@ -90,7 +90,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskWDS) | ((value << locWDS) & maskWDS));
+                val = (val & ~maskWDS) | ((value << locWDS) & maskWDS);
             }
         }
 
@@ -109,7 +109,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskRDS) | ((value << locRDS) & maskRDS));
+                val = (val & ~maskRDS) | ((value << locRDS) & maskRDS);
             }
         }
 
@@ -128,7 +128,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskLISTS) | ((value << locLISTS) & maskLISTS));
+                val = (val & ~maskLISTS) | ((value << locLISTS) & maskLISTS);
             }
         }
 
@@ -147,7 +147,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCQS) | ((value << locCQS) & maskCQS));
+                val = (val & ~maskCQS) | ((value << locCQS) & maskCQS);
             }
         }
 
@@ -166,7 +166,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskSQS) | (value & maskSQS));
+                val = (val & ~maskSQS) | (value & maskSQS);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace NVMeCraft.Hardware
             set
             {
                 // Only bit 0 of value is used; the other bits are written back as just read.
-                val = (uint)((val & ~maskPP) | ((value << locPP) & maskPP));
+                val = (val & ~maskPP) | ((value << locPP) & maskPP);
             }
         }
         
@@ -67,7 +67,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskNSSRO) | ((value << locNSSRO) & maskNSSRO));
+                val = (val & ~maskNSSRO) | ((value << locNSSRO) & maskNSSRO);
             }
         }
 
@@ -86,7 +86,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskSHST) | ((value << locSHST) & maskSHST));
+                val = (val & ~maskSHST) | ((value << locSHST) & maskSHST);
             }
         }
 
@@ -105,7 +105,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskCFS) | ((value << locCFS) & maskCFS));
+                val = (val & ~maskCFS) | ((value << locCFS) & maskCFS);
             }
         }
 
@@ -124,7 +124,7 @@ namespace NVMeCraft.Hardware
 
             set
             {
-                val = (uint)((val & ~maskRDY) | (value & maskRDY));
+                val = (val & ~maskRDY) | (value & maskRDY);
             }
         }
     }

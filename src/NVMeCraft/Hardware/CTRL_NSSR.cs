@@ -48,7 +48,7 @@ namespace NVMeCraft.Hardware
             {
                 // Since the mask covers every bit, this reads the register and then writes value
                 // unchanged.
-                val = (uint)((val & ~maskNSSRC) | (value & maskNSSRC));
+                val = (val & ~maskNSSRC) | (value & maskNSSRC);
             }
         }
     }

@@ -379,7 +379,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData1, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData1, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -406,7 +406,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData2, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData2, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -433,7 +433,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData3, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData3, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -461,7 +461,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData4, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData4, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -487,7 +487,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData5, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData5, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -513,7 +513,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData6, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData6, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -539,7 +539,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData7, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData7, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -565,7 +565,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData8, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData8, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -591,7 +591,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData9, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData9, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);
@@ -617,7 +617,7 @@ namespace NVMeCraft.Hardware
                                 }
                                 else
                                 {
-                                    _ustream.Write(Constants.BinaryData10, 0, (int)remSize);
+                                    _ustream.Write(Constants.BinaryData10, 0, remSize);
                                     remSize -= remSize;
                                 }
                             } while (remSize != 0);

@@ -149,13 +149,13 @@ namespace NVMeCraft.Hardware
             }
 
             // make a prp list
-            if (_phyAddrPrpList != (ulong)0)
+            if (_phyAddrPrpList != 0)
             {
                 // Writes _sizeInPage - 1 eight-byte entries, e.g. 4 pages gives entries for
                 // base+4096, base+8192 and base+12288.
                 for (int i = _sizeInPage - 1, idx = 0; idx < i; idx++)
                 {
-                    *(UInt64*)(_logAddrPrpList + ((UInt64)idx * 8)) = (UInt64)_phyAddrBuffer + (UInt64)_pageSize * (UInt64)(idx + 1);
+                    *(UInt64*)(_logAddrPrpList + ((UInt64)idx * 8)) = _phyAddrBuffer + (UInt64)_pageSize * (UInt64)(idx + 1);
                 }
             }
         }

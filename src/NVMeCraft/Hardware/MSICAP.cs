@@ -195,7 +195,7 @@ namespace NVMeCraft.Hardware
         /// The value is in dword units: ADDR 0x1000 maps to byte address 0x4000, and the top two
         /// bits of the input are lost.
         /// </summary>
-        public UInt32 ADDR { get { return (UInt32)((val & maskADDR) >> 2); } set { val = (UInt32)((val & ~maskADDR) | ((value << 2) & maskADDR)); } }
+        public UInt32 ADDR { get { return (val & maskADDR) >> 2; } set { val = (val & ~maskADDR) | ((value << 2) & maskADDR); } }
         #endregion
     };
     /// <summary>
@@ -242,7 +242,7 @@ namespace NVMeCraft.Hardware
             set { raw = value; _dev.hwAccess.WritePciReg32(_capOffset + os, raw); }
         }
         #region Upper_Address
-        public UInt32 UADDR { get { return (UInt32)(val & maskUADDR); } set { val = (UInt32)((val & ~maskUADDR) | (value & maskUADDR)); } }
+        public UInt32 UADDR { get { return val & maskUADDR; } set { val = (val & ~maskUADDR) | (value & maskUADDR); } }
         #endregion
     };
     /// <summary>
@@ -333,7 +333,7 @@ namespace NVMeCraft.Hardware
             set { raw = value; _dev.hwAccess.WritePciReg32(_capOffset + os, raw); }
         }
         #region Data
-        public UInt32 MASK { get { return (UInt32)(val & maskMASK); } set { val = (UInt32)((val & ~maskMASK) | (value & maskMASK)); } }
+        public UInt32 MASK { get { return val & maskMASK; } set { val = (val & ~maskMASK) | (value & maskMASK); } }
         #endregion
     };
     /// <summary>
@@ -380,7 +380,7 @@ namespace NVMeCraft.Hardware
             set { raw = value; _dev.hwAccess.WritePciReg32(_capOffset + os, raw); }
         }
         #region Pending
-        public UInt32 PEND { get { return (UInt32)(val & maskPEND); } set { val = (UInt32)((val & ~maskPEND) | (value & maskPEND)); } }
+        public UInt32 PEND { get { return val & maskPEND; } set { val = (val & ~maskPEND) | (value & maskPEND); } }
         #endregion
     };
 

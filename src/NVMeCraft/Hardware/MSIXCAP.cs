@@ -173,13 +173,13 @@ namespace NVMeCraft.Hardware
         /// Offset is stored in 8-byte units: a word of 0x00002000 gives TO 0x400, i.e. byte offset
         /// 0x2000.
         /// </summary>
-        public UInt32 TO { get { return (UInt32)((val & maskTO) >> 3); } set { val = (UInt32)((val & ~maskTO) | ((value << 3) & maskTO)); } }
+        public UInt32 TO { get { return (val & maskTO) >> 3; } set { val = (val & ~maskTO) | ((value << 3) & maskTO); } }
         #endregion
         #region Table_BIR
         /// <summary>
         /// Three bits in 0..2; setting it keeps TO as read.
         /// </summary>
-        public UInt32 TBIR { get { return (UInt32)(val & maskTBIR); } set { val = (UInt32)((val & ~maskTBIR) | (value & maskTBIR)); } }
+        public UInt32 TBIR { get { return val & maskTBIR; } set { val = (val & ~maskTBIR) | (value & maskTBIR); } }
         #endregion
     };
     /// <summary>
@@ -230,10 +230,10 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// Same 8-byte units as TO: PBAO 0x200 writes 0x1000 into the dword.
         /// </summary>
-        public UInt32 PBAO { get { return (UInt32)((val & maskPBAO) >> 3); } set { val = (UInt32)((val & ~maskPBAO) | ((value << 3) & maskPBAO)); } }
+        public UInt32 PBAO { get { return (val & maskPBAO) >> 3; } set { val = (val & ~maskPBAO) | ((value << 3) & maskPBAO); } }
         #endregion
         #region PBA_BIR
-        public UInt32 PBIR { get { return (UInt32)(val & maskPBIR); } set { val = (UInt32)((val & ~maskPBIR) | (value & maskPBIR)); } }
+        public UInt32 PBIR { get { return val & maskPBIR; } set { val = (val & ~maskPBIR) | (value & maskPBIR); } }
         #endregion
     };
 

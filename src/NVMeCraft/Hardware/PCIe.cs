@@ -362,7 +362,7 @@ namespace NVMeCraft.Hardware
             }
             set
             {
-                uint val = (uint)value;
+                uint val = value;
                 uint regVal = _dev.hwAccess.ReadPciReg32(os - 2, false);
                 // Keeps the command half and replaces the status half. Many status bits clear when
                 // written with 1, so writing the value read back can clear pending error bits.
@@ -856,28 +856,28 @@ namespace NVMeCraft.Hardware
         {
             // Returns the field already shifted down, not the address. Use
             // GetControllerRegBaseAddress for the byte address.
-            get { return (uint)((val & maskBA) >> locBA); }
-            set { val = (uint)((val & ~maskBA) | ((value << locBA) & maskBA)); }
+            get { return (val & maskBA) >> locBA; }
+            set { val = (val & ~maskBA) | ((value << locBA) & maskBA); }
         }
         // PF
         public uint PF
         {
-            get { return (uint)((val & maskPF) >> 3); }
-            set { val = (uint)((val & ~maskPF) | ((value << 3) & maskPF)); }
+            get { return (val & maskPF) >> 3; }
+            set { val = (val & ~maskPF) | ((value << 3) & maskPF); }
         }
         // TP
         public uint TP
         {
-            get { return (uint)((val & maskTP) >> 1); }
+            get { return (val & maskTP) >> 1; }
             // TP is bits 1 and 2. In a standard memory BAR, a value of 2 marks a 64-bit BAR whose
             // upper half is in MUBAR.
-            set { val = (uint)((val & ~maskTP) | ((value << 1) & maskTP)); }
+            set { val = (val & ~maskTP) | ((value << 1) & maskTP); }
         }
         // RTE
         public uint RTE
         {
-            get { return (uint)((val & maskRTE)); }
-            set { val = (uint)((val & ~maskRTE) | ((value) & maskRTE)); }
+            get { return (val & maskRTE); }
+            set { val = (val & ~maskRTE) | ((value) & maskRTE); }
         }
     }
 
@@ -925,8 +925,8 @@ namespace NVMeCraft.Hardware
         }
         public uint BA
         {
-            get { return (uint)(val & maskBA); }
-            set { val = (uint)(val & ~maskBA | value & maskBA); }
+            get { return val & maskBA; }
+            set { val = val & ~maskBA | value & maskBA; }
         }
     }
 
@@ -980,14 +980,14 @@ namespace NVMeCraft.Hardware
         // BA
         public uint BA
         {
-            get { return (uint)((val & maskBA) >> 3); }
-            set { val = (uint)((val & ~maskBA) | ((value << 3) & maskBA)); }
+            get { return (val & maskBA) >> 3; }
+            set { val = (val & ~maskBA) | ((value << 3) & maskBA); }
         }
         // RTE
         public uint RTE
         {
-            get { return (uint)((val & maskRTE)); }
-            set { val = (uint)((val & ~maskRTE) | ((value) & maskRTE)); }
+            get { return (val & maskRTE); }
+            set { val = (val & ~maskRTE) | ((value) & maskRTE); }
         }
     }
 
@@ -1184,16 +1184,16 @@ namespace NVMeCraft.Hardware
         // SSID
         public uint SSID
         {
-            get { return (uint)((val & maskSSID) >> 16); }
+            get { return (val & maskSSID) >> 16; }
             // Masking keeps only 16 bits of the value after the shift, so any higher input bits
             // are dropped.
-            set { val = (uint)(val & ~maskSSID | value << 16 & maskSSID); }
+            set { val = val & ~maskSSID | value << 16 & maskSSID; }
         }
         // SSVID
         public uint SSVID
         {
-            get { return (uint)(val & maskSSVID); }
-            set { val = (uint)(val & ~maskSSVID | value & maskSSVID); }
+            get { return val & maskSSVID; }
+            set { val = val & ~maskSSVID | value & maskSSVID; }
         }
     }
 }

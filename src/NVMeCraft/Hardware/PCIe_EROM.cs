@@ -44,7 +44,7 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// The mask covers all 32 bits, so a set is a read followed by a full overwrite.
         /// </summary>
-        public UInt32 RBA { get { return (UInt32)(val & maskRBA); } set { val = (UInt32)((val & ~maskRBA) | (value & maskRBA)); } }
+        public UInt32 RBA { get { return val & maskRBA; } set { val = (val & ~maskRBA) | (value & maskRBA); } }
         #endregion
 
 

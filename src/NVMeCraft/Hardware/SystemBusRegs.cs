@@ -57,28 +57,28 @@ namespace NVMeCraft.Hardware
             // Each register object takes the same base pointer and size, but its value is read and
             // written through the device's hardware access layer at that register's own fixed
             // offset.
-            ID = new PCIe_ID(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            CMD = new PCIe_CMD(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            STS = new PCIe_STS(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            RID = new PCIe_RID(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            CC = new PCIe_CC(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            CLS = new PCIe_CLS(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            MLT = new PCIe_MLT(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            HTYPE = new PCIe_HTYPE(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            BIST = new PCIe_BIST(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            MLBAR = new PCIe_MLBAR(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            MUBAR = new PCIe_MUBAR(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            BAR2 = new PCIe_BAR2(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            BAR3 = new PCIe_BAR3(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            BAR4 = new PCIe_BAR4(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            BAR5 = new PCIe_BAR5(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            CCPTR = new PCIe_CCPTR(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            SS = new PCIe_SS(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            EROM = new PCIe_EROM(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            CAP = new PCIe_CAP(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            INTR = new PCIe_INTR(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            MGNT = new PCIe_MGNT(_dev, (UIntPtr)baseAddressLog, (int)memSize);
-            MLAT = new PCIe_MLAT(_dev, (UIntPtr)baseAddressLog, (int)memSize);
+            ID = new PCIe_ID(_dev, (UIntPtr)baseAddressLog, memSize);
+            CMD = new PCIe_CMD(_dev, (UIntPtr)baseAddressLog, memSize);
+            STS = new PCIe_STS(_dev, (UIntPtr)baseAddressLog, memSize);
+            RID = new PCIe_RID(_dev, (UIntPtr)baseAddressLog, memSize);
+            CC = new PCIe_CC(_dev, (UIntPtr)baseAddressLog, memSize);
+            CLS = new PCIe_CLS(_dev, (UIntPtr)baseAddressLog, memSize);
+            MLT = new PCIe_MLT(_dev, (UIntPtr)baseAddressLog, memSize);
+            HTYPE = new PCIe_HTYPE(_dev, (UIntPtr)baseAddressLog, memSize);
+            BIST = new PCIe_BIST(_dev, (UIntPtr)baseAddressLog, memSize);
+            MLBAR = new PCIe_MLBAR(_dev, (UIntPtr)baseAddressLog, memSize);
+            MUBAR = new PCIe_MUBAR(_dev, (UIntPtr)baseAddressLog, memSize);
+            BAR2 = new PCIe_BAR2(_dev, (UIntPtr)baseAddressLog, memSize);
+            BAR3 = new PCIe_BAR3(_dev, (UIntPtr)baseAddressLog, memSize);
+            BAR4 = new PCIe_BAR4(_dev, (UIntPtr)baseAddressLog, memSize);
+            BAR5 = new PCIe_BAR5(_dev, (UIntPtr)baseAddressLog, memSize);
+            CCPTR = new PCIe_CCPTR(_dev, (UIntPtr)baseAddressLog, memSize);
+            SS = new PCIe_SS(_dev, (UIntPtr)baseAddressLog, memSize);
+            EROM = new PCIe_EROM(_dev, (UIntPtr)baseAddressLog, memSize);
+            CAP = new PCIe_CAP(_dev, (UIntPtr)baseAddressLog, memSize);
+            INTR = new PCIe_INTR(_dev, (UIntPtr)baseAddressLog, memSize);
+            MGNT = new PCIe_MGNT(_dev, (UIntPtr)baseAddressLog, memSize);
+            MLAT = new PCIe_MLAT(_dev, (UIntPtr)baseAddressLog, memSize);
 
             // The walk starts at the offset the CAP register holds; this must run after CAP is
             // built.

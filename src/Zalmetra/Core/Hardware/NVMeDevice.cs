@@ -116,7 +116,7 @@ namespace Zalmetra.Core.Hardware
             hwAccess = new HwAccess(this);
 
             systemBusRegs = new SystemBusRegs(this, PciBaseAddressPhy, PciBaseAddressLog, 4096);
-            controllerRegs = new ControllerRegs(this, CtrlBaseAddressPhy, CtrlBaseAddressLog, (int)CtrlRegBlockSize);
+            controllerRegs = new ControllerRegs(this, CtrlBaseAddressPhy, CtrlBaseAddressLog, CtrlRegBlockSize);
             SysRegs = systemBusRegs;
             CtrlRegs = controllerRegs;
             string vid = string.Format("{0:X4}", systemBusRegs.ID.VID);
@@ -343,14 +343,14 @@ namespace Zalmetra.Core.Hardware
             controllerRegs.AQA.ASQS = (uint)(asqeCount - 1);
             controllerRegs.AQA.ACQS = (uint)(acqeCount - 1);
             //コマンド発行のためのAdmin SQ のエントリ数は最大4096、DWORDアラインメントされていes）ければならない
-            (ulong phyAddr, ulong virtAddr) = MemoryManager.AllocPermanentMemory(BDFString(), (int)(asqeCount * 64), "Admin SQ");
+            (ulong phyAddr, ulong virtAddr) = MemoryManager.AllocPermanentMemory(BDFString(), asqeCount * 64, "Admin SQ");
             // The base field holds the address in 4 KiB units and drops the low 12 bits. The queue
             // is found at phyAddr only if the allocation is 4 KiB aligned.
             controllerRegs.ASQ.ASQB = phyAddr >> 12;
 
             // Admin CQ の管理領域の確保
             //コマンド発行のためのAdmin CQ のエントリ数は最大4096、DWORDアラインメントされていなければならない
-            (ulong phyAddr1, ulong virtAddr1) = MemoryManager.AllocPermanentMemory(BDFString(), (int)(acqeCount * 16), "Admin CQ");
+            (ulong phyAddr1, ulong virtAddr1) = MemoryManager.AllocPermanentMemory(BDFString(), acqeCount * 16, "Admin CQ");
             controllerRegs.ACQ.ACQB = phyAddr1 >> 12;
 
             // Clearing CC.val resets every configuration field before the single-field writes.

@@ -261,7 +261,7 @@ namespace Zalmetra.Core.Hardware
                         // The low byte of the dword at 0x08 is the revision ID. Masking and
                         // shifting leaves the 24-bit class code, for example 0x01080200 becomes
                         // 0x010802.
-                        nClass = (UInt32)(*(UInt32*)(logAddress + 0x8) & 0xFFFFFF00)>>8;
+                        nClass = (*(UInt32*)(logAddress + 0x8) & 0xFFFFFF00) >> 8;
                         vid = nVID.ToString("x4");
                         did = nDID.ToString("x4");
                         classCode = nClass.ToString("x6");
@@ -318,7 +318,7 @@ namespace Zalmetra.Core.Hardware
 
                         nVID = *(UInt16*)logAddress;
                         nDID = *(UInt16*)(logAddress + 2);
-                        nClass = (UInt32)(*(UInt32*)(logAddress + 0x8) & 0xFFFFFF00) >> 8;
+                        nClass = (*(UInt32*)(logAddress + 0x8) & 0xFFFFFF00) >> 8;
                         vid = nVID.ToString("x4");
                         did = nDID.ToString("x4");
                         classCode = nClass.ToString("x6");
