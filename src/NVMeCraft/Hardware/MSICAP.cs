@@ -53,7 +53,7 @@ namespace NVMeCraft.Hardware
 
         }
         #region Next Pointer
-        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> 8); } set { val = (UInt16)((val & ~maskNEXT) | ((value << 8) & maskNEXT)); } }
+        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> locNEXT); } set { val = (UInt16)((val & ~maskNEXT) | ((value << locNEXT) & maskNEXT)); } }
         #endregion
         #region Capability ID
         public UInt16 CID { get { return (UInt16)(val & maskCID); } set { val = (UInt16)((val & ~maskCID) | (value & maskCID)); } }
@@ -128,22 +128,22 @@ namespace NVMeCraft.Hardware
         /// Each field setter reads the word first, so changing one field writes the others back as
         /// read.
         /// </summary>
-        public UInt16 PVM { get { return (UInt16)((val & maskPVM) >> 8); } set { val = (UInt16)((val & ~maskPVM) | ((value << 8) & maskPVM)); } }
+        public UInt16 PVM { get { return (UInt16)((val & maskPVM) >> locPVM); } set { val = (UInt16)((val & ~maskPVM) | ((value << locPVM) & maskPVM)); } }
         #endregion
         #region 64_Bit_Address_Capable
-        public UInt16 C64 { get { return (UInt16)((val & maskC64) >> 7); } set { val = (UInt16)((val & ~maskC64) | ((value << 7) & maskC64)); } }
+        public UInt16 C64 { get { return (UInt16)((val & maskC64) >> locC64); } set { val = (UInt16)((val & ~maskC64) | ((value << locC64) & maskC64)); } }
         #endregion
         #region Multiple_Message_Enable
         /// <summary>
         /// Three bits at 4..6; e.g. a word of 0x0030 reads as 3, and a set of 9 keeps only 1.
         /// </summary>
-        public UInt16 MME { get { return (UInt16)((val & maskMME) >> 4); } set { val = (UInt16)((val & ~maskMME) | ((value << 4) & maskMME)); } }
+        public UInt16 MME { get { return (UInt16)((val & maskMME) >> locMME); } set { val = (UInt16)((val & ~maskMME) | ((value << locMME) & maskMME)); } }
         #endregion
         #region Multiple_Message_Capable
         /// <summary>
         /// Three bits at 1..3; e.g. a word of 0x000a reads as 5.
         /// </summary>
-        public UInt16 MMC { get { return (UInt16)((val & maskMMC) >> 1); } set { val = (UInt16)((val & ~maskMMC) | ((value << 1) & maskMMC)); } }
+        public UInt16 MMC { get { return (UInt16)((val & maskMMC) >> locMMC); } set { val = (UInt16)((val & ~maskMMC) | ((value << locMMC) & maskMMC)); } }
         #endregion
         #region MSI_Enable
         public UInt16 MSIE { get { return (UInt16)(val & maskMSIE); } set { val = (UInt16)((val & ~maskMSIE) | (value & maskMSIE)); } }
@@ -195,7 +195,7 @@ namespace NVMeCraft.Hardware
         /// The value is in dword units: ADDR 0x1000 maps to byte address 0x4000, and the top two
         /// bits of the input are lost.
         /// </summary>
-        public UInt32 ADDR { get { return (val & maskADDR) >> 2; } set { val = (val & ~maskADDR) | ((value << 2) & maskADDR); } }
+        public UInt32 ADDR { get { return (val & maskADDR) >> locADDR; } set { val = (val & ~maskADDR) | ((value << locADDR) & maskADDR); } }
         #endregion
     };
     /// <summary>

@@ -50,7 +50,7 @@ namespace NVMeCraft.Hardware
 
         }
         #region Next Pointer
-        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> 8); } set { val = (UInt16)((val & ~maskNEXT) | ((value << 8) & maskNEXT)); } }
+        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> locNEXT); } set { val = (UInt16)((val & ~maskNEXT) | ((value << locNEXT) & maskNEXT)); } }
         #endregion
         #region Capability ID
         public UInt16 CID { get { return (UInt16)(val & maskCID); } set { val = (UInt16)((val & ~maskCID) | (value & maskCID)); } }
@@ -173,7 +173,7 @@ namespace NVMeCraft.Hardware
         /// Offset is stored in 8-byte units: a word of 0x00002000 gives TO 0x400, i.e. byte offset
         /// 0x2000.
         /// </summary>
-        public UInt32 TO { get { return (val & maskTO) >> 3; } set { val = (val & ~maskTO) | ((value << 3) & maskTO); } }
+        public UInt32 TO { get { return (val & maskTO) >> locTO; } set { val = (val & ~maskTO) | ((value << locTO) & maskTO); } }
         #endregion
         #region Table_BIR
         /// <summary>
@@ -230,7 +230,7 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// Same 8-byte units as TO: PBAO 0x200 writes 0x1000 into the dword.
         /// </summary>
-        public UInt32 PBAO { get { return (val & maskPBAO) >> 3; } set { val = (val & ~maskPBAO) | ((value << 3) & maskPBAO); } }
+        public UInt32 PBAO { get { return (val & maskPBAO) >> locPBAO; } set { val = (val & ~maskPBAO) | ((value << locPBAO) & maskPBAO); } }
         #endregion
         #region PBA_BIR
         public UInt32 PBIR { get { return val & maskPBIR; } set { val = (val & ~maskPBIR) | (value & maskPBIR); } }

@@ -199,54 +199,52 @@ namespace NVMeCraft.Hardware
         // FBE
         public UInt16 FBE
         {
-            // Shift literals from here on must stay equal to the matching loc constants if those
-            // change.
-            get { return (UInt16)((val & maskFBE) >> 9); }
-            set { val = (UInt16)(val & ~maskFBE | value << 9 & maskFBE); }
+            get { return (UInt16)((val & maskFBE) >> locFBE); }
+            set { val = (UInt16)(val & ~maskFBE | value << locFBE & maskFBE); }
         }
         // SEE
         public UInt16 SEE
         {
-            get { return (UInt16)((val & maskSEE) >> 8); }
-            set { val = (UInt16)(val & ~maskSEE | value << 8 & maskSEE); }
+            get { return (UInt16)((val & maskSEE) >> locSEE); }
+            set { val = (UInt16)(val & ~maskSEE | value << locSEE & maskSEE); }
         }
         // PEE
         public UInt16 PEE
         {
-            get { return (UInt16)((val & maskPEE) >> 6); }
-            set { val = (UInt16)(val & ~maskPEE | value << 6 & maskPEE); }
+            get { return (UInt16)((val & maskPEE) >> locPEE); }
+            set { val = (UInt16)(val & ~maskPEE | value << locPEE & maskPEE); }
         }
         // VGA
         public UInt16 VGA
         {
-            get { return (UInt16)((val & maskVGA) >> 5); }
-            set { val = (UInt16)(val & ~maskVGA | value << 5 & maskVGA); }
+            get { return (UInt16)((val & maskVGA) >> locVGA); }
+            set { val = (UInt16)(val & ~maskVGA | value << locVGA & maskVGA); }
         }
         // MWIE
         public UInt16 MWIE
         {
-            get { return (UInt16)((val & maskMWIE) >> 4); }
-            set { val = (UInt16)(val & ~maskMWIE | value << 4 & maskMWIE); }
+            get { return (UInt16)((val & maskMWIE) >> locMWIE); }
+            set { val = (UInt16)(val & ~maskMWIE | value << locMWIE & maskMWIE); }
         }
         // SCE
         public UInt16 SCE
         {
-            get { return (UInt16)((val & maskSCE) >> 3); }
-            set { val = (UInt16)(val & ~maskSCE | value << 3 & maskSCE); }
+            get { return (UInt16)((val & maskSCE) >> locSCE); }
+            set { val = (UInt16)(val & ~maskSCE | value << locSCE & maskSCE); }
         }
         // BME
         public UInt16 BME
         {
-            get { return (UInt16)((val & maskBME) >> 2); }
+            get { return (UInt16)((val & maskBME) >> locBME); }
             // Bus master enable. Clearing it through this setter writes straight to the device.
-            set { val = (UInt16)(val & ~maskBME | value << 2 & maskBME); }
+            set { val = (UInt16)(val & ~maskBME | value << locBME & maskBME); }
         }
         // MSE
         public UInt16 MSE
         {
-            get { return (UInt16)((val & maskMSE) >> 1); }
+            get { return (UInt16)((val & maskMSE) >> locMSE); }
             // Memory space enable. Clearing it stops the controller from decoding its BAR region.
-            set { val = (UInt16)(val & ~maskMSE | value << 1 & maskMSE); }
+            set { val = (UInt16)(val & ~maskMSE | value << locMSE & maskMSE); }
         }
         // IOSE
         public UInt16 IOSE
@@ -405,38 +403,38 @@ namespace NVMeCraft.Hardware
         public ushort DEVT
         {
             // DEVT is a two-bit field, bits 9 and 10. Values above 3 are masked off.
-            get { return (ushort)((val & maskDEVT) >> 9); }
-            set { val = (ushort)(val & ~maskW1C & ~maskDEVT | value << 9 & maskDEVT); }
+            get { return (ushort)((val & maskDEVT) >> locDEVT); }
+            set { val = (ushort)(val & ~maskW1C & ~maskDEVT | value << locDEVT & maskDEVT); }
         }
         // DPD
         public ushort DPD
         {
-            get { return (ushort)((val & maskDPD) >> 8); }
-            set { val = (ushort)(val & ~maskW1C & ~maskDPD | value << 8 & maskDPD); }
+            get { return (ushort)((val & maskDPD) >> locDPD); }
+            set { val = (ushort)(val & ~maskW1C & ~maskDPD | value << locDPD & maskDPD); }
         }
         // FBC
         public ushort FBC
         {
-            get { return (ushort)((val & maskFBC) >> 7); }
-            set { val = (ushort)(val & ~maskW1C & ~maskFBC | value << 7 & maskFBC); }
+            get { return (ushort)((val & maskFBC) >> locFBC); }
+            set { val = (ushort)(val & ~maskW1C & ~maskFBC | value << locFBC & maskFBC); }
         }
         // C66
         public ushort C66
         {
-            get { return (ushort)((val & maskC66) >> 5); }
-            set { val = (ushort)(val & ~maskW1C & ~maskC66 | value << 5 & maskC66); }
+            get { return (ushort)((val & maskC66) >> locC66); }
+            set { val = (ushort)(val & ~maskW1C & ~maskC66 | value << locC66 & maskC66); }
         }
         // Capability List
         public ushort CL
         {
-            get { return (ushort)((val & maskCL) >> 4); }
-            set { val = (ushort)(val & ~maskW1C & ~maskCL | value << 4 & maskCL); }
+            get { return (ushort)((val & maskCL) >> locCL); }
+            set { val = (ushort)(val & ~maskW1C & ~maskCL | value << locCL & maskCL); }
         }
         // Interrupt Status
         public ushort IS
         {
-            get { return (ushort)((val & maskIS) >> 3); }
-            set { val = (ushort)(val & ~maskW1C & ~maskIS | value << 3 & maskIS); }
+            get { return (ushort)((val & maskIS) >> locIS); }
+            set { val = (ushort)(val & ~maskW1C & ~maskIS | value << locIS & maskIS); }
         }
 
 
@@ -716,8 +714,8 @@ namespace NVMeCraft.Hardware
         }
         public byte MFD
         {
-            get { return (byte)((val & maskMFD) >> 7); }
-            set { val = (byte)(val & ~maskMFD | value << 7 & maskMFD); }
+            get { return (byte)((val & maskMFD) >> locMFD); }
+            set { val = (byte)(val & ~maskMFD | value << locMFD & maskMFD); }
         }
         public byte HL
         {
@@ -776,13 +774,13 @@ namespace NVMeCraft.Hardware
         }
         public byte BC
         {
-            get { return (byte)((val & maskBC) >> 7); }
-            set { val = (byte)(val & ~maskBC | value << 7 & maskBC); }
+            get { return (byte)((val & maskBC) >> locBC); }
+            set { val = (byte)(val & ~maskBC | value << locBC & maskBC); }
         }
         public byte SB
         {
-            get { return (byte)((val & maskSB) >> 6); }
-            set { val = (byte)(val & ~maskSB | value << 6 & maskSB); }
+            get { return (byte)((val & maskSB) >> locSB); }
+            set { val = (byte)(val & ~maskSB | value << locSB & maskSB); }
         }
         public byte CC
         {
@@ -862,16 +860,16 @@ namespace NVMeCraft.Hardware
         // PF
         public uint PF
         {
-            get { return (val & maskPF) >> 3; }
-            set { val = (val & ~maskPF) | ((value << 3) & maskPF); }
+            get { return (val & maskPF) >> locPF; }
+            set { val = (val & ~maskPF) | ((value << locPF) & maskPF); }
         }
         // TP
         public uint TP
         {
-            get { return (val & maskTP) >> 1; }
+            get { return (val & maskTP) >> locTP; }
             // TP is bits 1 and 2. In a standard memory BAR, a value of 2 marks a 64-bit BAR whose
             // upper half is in MUBAR.
-            set { val = (val & ~maskTP) | ((value << 1) & maskTP); }
+            set { val = (val & ~maskTP) | ((value << locTP) & maskTP); }
         }
         // RTE
         public uint RTE
@@ -980,8 +978,8 @@ namespace NVMeCraft.Hardware
         // BA
         public uint BA
         {
-            get { return (val & maskBA) >> 3; }
-            set { val = (val & ~maskBA) | ((value << 3) & maskBA); }
+            get { return (val & maskBA) >> locBA; }
+            set { val = (val & ~maskBA) | ((value << locBA) & maskBA); }
         }
         // RTE
         public uint RTE
@@ -1184,10 +1182,10 @@ namespace NVMeCraft.Hardware
         // SSID
         public uint SSID
         {
-            get { return (val & maskSSID) >> 16; }
+            get { return (val & maskSSID) >> locSSID; }
             // Masking keeps only 16 bits of the value after the shift, so any higher input bits
             // are dropped.
-            set { val = val & ~maskSSID | value << 16 & maskSSID; }
+            set { val = val & ~maskSSID | value << locSSID & maskSSID; }
         }
         // SSVID
         public uint SSVID

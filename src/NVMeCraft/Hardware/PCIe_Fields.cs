@@ -105,7 +105,7 @@ namespace NVMeCraft.Hardware
         /// Pin is stored in bits 8..15, so the value is shifted by 8; e.g. a value of 0x01 becomes
         /// 0x0100 in val, and anything above 0xff is masked away.
         /// </summary>
-        public ushort IPIN { get { return (ushort)((val & maskIPIN) >> 8); } set { val = (ushort)((val & ~maskIPIN) | ((value << 8) & maskIPIN)); } }
+        public ushort IPIN { get { return (ushort)((val & maskIPIN) >> locIPIN); } set { val = (ushort)((val & ~maskIPIN) | ((value << locIPIN) & maskIPIN)); } }
         #endregion
         #region Interrupt Line
         /// <summary>
@@ -346,25 +346,25 @@ namespace NVMeCraft.Hardware
         /// Five-bit field in bits 11..15; e.g. a raw word of 0xC803 gives PSUP 0x19, and values
         /// above 31 lose their high bits on set.
         /// </summary>
-        public UInt16 PSUP { get { return (UInt16)((val & maskPSUP) >> 11); } set { val = (UInt16)((val & ~maskPSUP) | ((value << 11) & maskPSUP)); } }
+        public UInt16 PSUP { get { return (UInt16)((val & maskPSUP) >> locPSUP); } set { val = (UInt16)((val & ~maskPSUP) | ((value << locPSUP) & maskPSUP)); } }
         #endregion
         #region D2_Support
-        public UInt16 D2S { get { return (UInt16)((val & maskD2S) >> 10); } set { val = (UInt16)((val & ~maskD2S) | ((value << 10) & maskD2S)); } }
+        public UInt16 D2S { get { return (UInt16)((val & maskD2S) >> locD2S); } set { val = (UInt16)((val & ~maskD2S) | ((value << locD2S) & maskD2S)); } }
         #endregion
         #region D1_Support
-        public UInt16 D1S { get { return (UInt16)((val & maskD1S) >> 9); } set { val = (UInt16)((val & ~maskD1S) | ((value << 9) & maskD1S)); } }
+        public UInt16 D1S { get { return (UInt16)((val & maskD1S) >> locD1S); } set { val = (UInt16)((val & ~maskD1S) | ((value << locD1S) & maskD1S)); } }
         #endregion
         #region PME_Clock
         /// <summary>
         /// Three-bit field in bits 6..8; e.g. 0x1c0 in the word reads as 7.
         /// </summary>
-        public UInt16 AUXC { get { return (UInt16)((val & maskAUXC) >> 6); } set { val = (UInt16)((val & ~maskAUXC) | ((value << 6) & maskAUXC)); } }
+        public UInt16 AUXC { get { return (UInt16)((val & maskAUXC) >> locAUXC); } set { val = (UInt16)((val & ~maskAUXC) | ((value << locAUXC) & maskAUXC)); } }
         #endregion
         #region Device_Specific_Initialization
-        public UInt16 DSI { get { return (UInt16)((val & maskDSI) >> 5); } set { val = (UInt16)((val & ~maskDSI) | ((value << 5) & maskDSI)); } }
+        public UInt16 DSI { get { return (UInt16)((val & maskDSI) >> locDSI); } set { val = (UInt16)((val & ~maskDSI) | ((value << locDSI) & maskDSI)); } }
         #endregion
         #region PME_Capable
-        public UInt16 PMEC { get { return (UInt16)((val & maskPMEC) >> 3); } set { val = (UInt16)((val & ~maskPMEC) | ((value << 3) & maskPMEC)); } }
+        public UInt16 PMEC { get { return (UInt16)((val & maskPMEC) >> locPMEC); } set { val = (UInt16)((val & ~maskPMEC) | ((value << locPMEC) & maskPMEC)); } }
         #endregion
         #region Version
         public UInt16 VS { get { return (UInt16)(val & maskVS); } set { val = (UInt16)((val & ~maskVS) | (value & maskVS)); } }
@@ -435,25 +435,25 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// Setting any field rewrites the whole word, including the bit 15 read back here.
         /// </summary>
-        public UInt16 PMES { get { return (UInt16)((val & maskPMES) >> 15); } set { val = (UInt16)((val & ~maskPMES) | ((value << 15) & maskPMES)); } }
+        public UInt16 PMES { get { return (UInt16)((val & maskPMES) >> locPMES); } set { val = (UInt16)((val & ~maskPMES) | ((value << locPMES) & maskPMES)); } }
         #endregion
         #region Data_Scale
         /// <summary>
         /// Two bits at 13..14; e.g. a word of 0x6000 reads as 3.
         /// </summary>
-        public UInt16 DSC { get { return (UInt16)((val & maskDSC) >> 13); } set { val = (UInt16)((val & ~maskDSC) | ((value << 13) & maskDSC)); } }
+        public UInt16 DSC { get { return (UInt16)((val & maskDSC) >> locDSC); } set { val = (UInt16)((val & ~maskDSC) | ((value << locDSC) & maskDSC)); } }
         #endregion
         #region Data_Select
         /// <summary>
         /// Four bits at 9..12; e.g. a word of 0x1e00 reads as 15.
         /// </summary>
-        public UInt16 DSE { get { return (UInt16)((val & maskDSE) >> 9); } set { val = (UInt16)((val & ~maskDSE) | ((value << 9) & maskDSE)); } }
+        public UInt16 DSE { get { return (UInt16)((val & maskDSE) >> locDSE); } set { val = (UInt16)((val & ~maskDSE) | ((value << locDSE) & maskDSE)); } }
         #endregion
         #region PME_Enable
-        public UInt16 PMEE { get { return (UInt16)((val & maskPMEE) >> 8); } set { val = (UInt16)((val & ~maskPMEE) | ((value << 8) & maskPMEE)); } }
+        public UInt16 PMEE { get { return (UInt16)((val & maskPMEE) >> locPMEE); } set { val = (UInt16)((val & ~maskPMEE) | ((value << locPMEE) & maskPMEE)); } }
         #endregion
         #region No_Soft_Reset
-        public UInt16 NSFRST { get { return (UInt16)((val & maskNSFRST) >> 3); } set { val = (UInt16)((val & ~maskNSFRST) | ((value << 3) & maskNSFRST)); } }
+        public UInt16 NSFRST { get { return (UInt16)((val & maskNSFRST) >> locNSFRST); } set { val = (UInt16)((val & ~maskNSFRST) | ((value << locNSFRST) & maskNSFRST)); } }
         #endregion
         #region Power_State
         /// <summary>

@@ -92,7 +92,7 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// Next pointer in the high byte; a set of 0x1ff keeps only 0xff.
         /// </summary>
-        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> 8); } set { val = (UInt16)((val & ~maskNEXT) | ((value << 8) & maskNEXT)); } }
+        public UInt16 NEXT { get { return (UInt16)((val & maskNEXT) >> locNEXT); } set { val = (UInt16)((val & ~maskNEXT) | ((value << locNEXT) & maskNEXT)); } }
         #endregion
         #region Capability ID
         /// <summary>

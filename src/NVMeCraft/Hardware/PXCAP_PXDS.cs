@@ -93,21 +93,21 @@ namespace NVMeCraft.Hardware
         // Property getters and setters operate on data object instance
 
         //Transactions Pending
-        public UInt16 TP { get => (UInt16)((val & maskTP) >> (locTP - 0)); set => val = (UInt16)((val & ~maskW1C & ~maskTP) | ((value << (locTP - 0)) & maskTP)); }
+        public UInt16 TP { get => (UInt16)((val & maskTP) >> locTP); set => val = (UInt16)((val & ~maskW1C & ~maskTP) | ((value << locTP) & maskTP)); }
 
         //AUX Power Detected
-        public UInt16 APD { get => (UInt16)((val & maskAPD) >> (locAPD - 0)); set => val = (UInt16)((val & ~maskW1C & ~maskAPD) | ((value << (locAPD - 0)) & maskAPD)); }
+        public UInt16 APD { get => (UInt16)((val & maskAPD) >> locAPD); set => val = (UInt16)((val & ~maskW1C & ~maskAPD) | ((value << locAPD) & maskAPD)); }
 
         //Unsupported Request Detected
-        public UInt16 URD { get => (UInt16)((val & maskURD) >> 3); set => val = (UInt16)((val & ~maskW1C) | ((value << 3) & maskURD)); }
+        public UInt16 URD { get => (UInt16)((val & maskURD) >> locURD); set => val = (UInt16)((val & ~maskW1C) | ((value << locURD) & maskURD)); }
 
         //Fatal Error Detected
-        public UInt16 FED { get => (UInt16)((val & maskFED) >> 2); set => val = (UInt16)((val & ~maskW1C) | ((value << 2) & maskFED)); }
+        public UInt16 FED { get => (UInt16)((val & maskFED) >> locFED); set => val = (UInt16)((val & ~maskW1C) | ((value << locFED) & maskFED)); }
 
         //Non-Fatal Error Detected
-        public UInt16 NFED { get => (UInt16)((val & maskNFED) >> 1); set => val = (UInt16)((val & ~maskW1C) | ((value << 1) & maskNFED)); }
+        public UInt16 NFED { get => (UInt16)((val & maskNFED) >> locNFED); set => val = (UInt16)((val & ~maskW1C) | ((value << locNFED) & maskNFED)); }
 
         //Correctable Error Detected
-        public UInt16 CED { get => (UInt16)((val & maskCED) >> 0); set => val = (UInt16)((val & ~maskW1C) | ((value << 0) & maskCED)); }
+        public UInt16 CED { get => (UInt16)((val & maskCED) >> locCED); set => val = (UInt16)((val & ~maskW1C) | ((value << locCED) & maskCED)); }
     }
 }

@@ -5,8 +5,7 @@ using Zalmetra.Core.Hardware;
 namespace NVMeCraft.Hardware
 {
     /// <summary>
-    /// Wraps the 16-bit register at offset 0x10 of the capability. Some of the getters and setters
-    /// below shift by literal counts, and those counts must match the loc constants.
+    /// Wraps the 16-bit register at offset 0x10 of the capability.
     /// </summary>
     public class PXCAP_PXLC    // Link Control
     {
@@ -88,21 +87,21 @@ namespace NVMeCraft.Hardware
         // Property getters and setters operate on data object instance
 
         //Hardware Autonomous Width Disable
-        public UInt16 HAWD { get => (UInt16)((val & maskHAWD) >> (locHAWD - 0)); set => val = (UInt16)((val & ~maskHAWD) | ((value << (locHAWD - 0)) & maskHAWD)); }
+        public UInt16 HAWD { get => (UInt16)((val & maskHAWD) >> locHAWD); set => val = (UInt16)((val & ~maskHAWD) | ((value << locHAWD) & maskHAWD)); }
 
         //Enable Clock Power Management
-        public UInt16 ECPM { get => (UInt16)((val & maskECPM) >> 8); set => val = (UInt16)((val & ~maskECPM) | ((value << 8) & maskECPM)); }
+        public UInt16 ECPM { get => (UInt16)((val & maskECPM) >> locECPM); set => val = (UInt16)((val & ~maskECPM) | ((value << locECPM) & maskECPM)); }
 
         //Extended Synch
-        public UInt16 ES { get => (UInt16)((val & maskES) >> 7); set => val = (UInt16)((val & ~maskES) | ((value << 7) & maskES)); }
+        public UInt16 ES { get => (UInt16)((val & maskES) >> locES); set => val = (UInt16)((val & ~maskES) | ((value << locES) & maskES)); }
 
         //Common Clock Configuration
-        public UInt16 CCC { get => (UInt16)((val & maskCCC) >> 6); set => val = (UInt16)((val & ~maskCCC) | ((value << 6) & maskCCC)); }
+        public UInt16 CCC { get => (UInt16)((val & maskCCC) >> locCCC); set => val = (UInt16)((val & ~maskCCC) | ((value << locCCC) & maskCCC)); }
 
         //Read Completion Boundary
-        public UInt16 RCB { get => (UInt16)((val & maskRCB) >> 3); set => val = (UInt16)((val & ~maskRCB) | ((value << 3) & maskRCB)); }
+        public UInt16 RCB { get => (UInt16)((val & maskRCB) >> locRCB); set => val = (UInt16)((val & ~maskRCB) | ((value << locRCB) & maskRCB)); }
 
         //ASPM Control
-        public UInt16 ASPMC { get => (UInt16)((val & maskASPMC) >> 0); set => val = (UInt16)((val & ~maskASPMC) | ((value << 0) & maskASPMC)); }
+        public UInt16 ASPMC { get => (UInt16)((val & maskASPMC) >> locASPMC); set => val = (UInt16)((val & ~maskASPMC) | ((value << locASPMC) & maskASPMC)); }
     }
 }

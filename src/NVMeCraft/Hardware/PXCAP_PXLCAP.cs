@@ -74,8 +74,7 @@ namespace NVMeCraft.Hardware
         private const int locMLW = 4;
         private const int szMLW = 6;
         /// <summary>
-        /// A 6-bit field at bit 4 covers bits 4 to 9, which gives the mask 0x03F0. The getter and
-        /// setter below shift by a literal 4, which must stay equal to locMLW.
+        /// A 6-bit field at bit 4 covers bits 4 to 9, which gives the mask 0x03F0.
         /// </summary>
         private const UInt32 maskMLW = ((1U << szMLW) - 1) << locMLW;
 
@@ -139,9 +138,9 @@ namespace NVMeCraft.Hardware
         public UInt32 ASPMS { get => (val & maskASPMS) >> locASPMS; set => val = (val & ~maskASPMS) | ((value << locASPMS) & maskASPMS); }
 
         //Maximum Link Width
-        public UInt32 MLW { get => (val & maskMLW) >> 4; set => val = (val & ~maskMLW) | ((value << 4) & maskMLW); }
+        public UInt32 MLW { get => (val & maskMLW) >> locMLW; set => val = (val & ~maskMLW) | ((value << locMLW) & maskMLW); }
 
         //Supported Link Speeds
-        public UInt32 SLS { get => (val & maskSLS) >> 0; set => val = (val & ~maskSLS) | ((value << 0) & maskSLS); }
+        public UInt32 SLS { get => (val & maskSLS) >> locSLS; set => val = (val & ~maskSLS) | ((value << locSLS) & maskSLS); }
     }
 }

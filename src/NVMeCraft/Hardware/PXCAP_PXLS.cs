@@ -5,8 +5,7 @@ using Zalmetra.Core.Hardware;
 namespace NVMeCraft.Hardware
 {
     /// <summary>
-    /// Wraps the 16-bit register at offset 0x12 of the capability. The NLW and CLS accessors shift
-    /// by literal 4 and 0, which must match locNLW and locCLS.
+    /// Wraps the 16-bit register at offset 0x12 of the capability.
     /// </summary>
     public class PXCAP_PXLS    //Link Status
     {
@@ -73,12 +72,12 @@ namespace NVMeCraft.Hardware
         // Property getters and setters operate on data object instance
 
         //Slot Clock Configuration
-        public UInt16 SCC { get => (UInt16)((val & maskSCC) >> (locSCC - 0)); set => val = (UInt16)((val & ~maskSCC) | ((value << (locSCC - 0)) & maskSCC)); }
+        public UInt16 SCC { get => (UInt16)((val & maskSCC) >> locSCC); set => val = (UInt16)((val & ~maskSCC) | ((value << locSCC) & maskSCC)); }
 
         //Negotiated Link Width
-        public UInt16 NLW { get => (UInt16)((val & maskNLW) >> 4); set => val = (UInt16)((val & ~maskNLW) | ((value << 4) & maskNLW)); }
+        public UInt16 NLW { get => (UInt16)((val & maskNLW) >> locNLW); set => val = (UInt16)((val & ~maskNLW) | ((value << locNLW) & maskNLW)); }
 
         //Current Link Speed
-        public UInt16 CLS { get => (UInt16)((val & maskCLS) >> 0); set => val = (UInt16)((val & ~maskCLS) | ((value << 0) & maskCLS)); }
+        public UInt16 CLS { get => (UInt16)((val & maskCLS) >> locCLS); set => val = (UInt16)((val & ~maskCLS) | ((value << locCLS) & maskCLS)); }
     }
 }
