@@ -28,9 +28,9 @@ namespace NVMeCraft.Hardware
         private const int locPMRTU = 8;
         private const int szPMRTU = 2;
         /// <summary>
-        /// 768 is 0x300, bits 8 and 9, matching szPMRTU = 2.
+        /// Bits 8 and 9, matching szPMRTU = 2.
         /// </summary>
-        private const uint maskPMRTU = 768;
+        private const uint maskPMRTU = 0x300;
 
         private const int locBIR = 5;
         private const int szBIR = 3;

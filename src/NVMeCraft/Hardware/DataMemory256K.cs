@@ -188,7 +188,7 @@ namespace NVMeCraft.Hardware
                     // source-array length at a time. When a chunk starts on a 512-byte boundary, a
                     // 4-byte pattern tag goes first, followed by the source minus its last 4
                     // bytes. The chunk length stays the same, so later chunks keep their
-                    // alignment. The tags are 1 to 3 and 5 to 16, one for each pattern.
+                    // alignment. The tag is the pattern's own value, 1 to 3 and 5 to 16.
                     // AddSectorNumbers skips exactly these 4 bytes.
                     switch (_dataPattern)
                     {
@@ -208,7 +208,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(1)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_ZEROS), 0, 4);
                                         op = _ustream.WriteAsync(Constants.ZerosData, 0, Constants.ZerosData.Length - 4);
                                         // Waiting right away keeps the writes in order. The next
                                         // write continues from the stream position this one leaves
@@ -229,7 +229,7 @@ namespace NVMeCraft.Hardware
                                     // bytes as above. The binary patterns write no tag in the
                                     // final chunk.
                                     if (remSize == 512)
-                                        _ustream.Write(BitConverter.GetBytes((uint)(1)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_ZEROS), 0, 4);
 
                                     _ustream.Write(Constants.ZerosData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
@@ -246,7 +246,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(2)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_ONES), 0, 4);
                                         op = _ustream.WriteAsync(Constants.OnesData, 0, Constants.OnesData.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -260,7 +260,7 @@ namespace NVMeCraft.Hardware
                                 else
                                 {
                                     if (remSize == 512)
-                                        _ustream.Write(BitConverter.GetBytes((uint)(2)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_ONES), 0, 4);
 
                                     _ustream.Write(Constants.OnesData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
@@ -276,7 +276,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(3)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_SEQUENTIAL), 0, 4);
                                         op = _ustream.WriteAsync(Constants.SequantialData, 0, Constants.SequantialData.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -290,7 +290,7 @@ namespace NVMeCraft.Hardware
                                 else
                                 {
                                     if (remSize == 512)
-                                        _ustream.Write(BitConverter.GetBytes((uint)(3)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_SEQUENTIAL), 0, 4);
 
                                     _ustream.Write(Constants.SequantialData, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
@@ -306,7 +306,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(5)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_RANDOM1), 0, 4);
                                         op = _ustream.WriteAsync(Constants.RandomData1, 0, Constants.RandomData1.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -320,7 +320,7 @@ namespace NVMeCraft.Hardware
                                 else
                                 {
                                     if (remSize == 512)
-                                        _ustream.Write(BitConverter.GetBytes((uint)(5)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_RANDOM1), 0, 4);
 
                                     _ustream.Write(Constants.RandomData1, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
@@ -336,7 +336,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(6)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_RANDOM2), 0, 4);
                                         op = _ustream.WriteAsync(Constants.RandomData2, 0, Constants.RandomData2.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -350,7 +350,7 @@ namespace NVMeCraft.Hardware
                                 else
                                 {
                                     if (remSize == 512)
-                                        _ustream.Write(BitConverter.GetBytes((uint)(6)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_RANDOM2), 0, 4);
 
                                     _ustream.Write(Constants.RandomData2, 0, remSize == 512 ? remSize - 4 : remSize);
                                     remSize -= remSize;
@@ -366,7 +366,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(7)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY1), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData1, 0, Constants.BinaryData1.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -393,7 +393,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(8)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY2), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData2, 0, Constants.BinaryData2.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -420,7 +420,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(9)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY3), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData3, 0, Constants.BinaryData3.Length - 4);
                                         Task.WaitAll(op);
                                     }
@@ -447,7 +447,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(10)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY4), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData4, 0, Constants.BinaryData4.Length - 4);
                                     }
                                     else
@@ -475,7 +475,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(11)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY5), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData5, 0, Constants.BinaryData5.Length - 4);
                                     }
                                     else
@@ -501,7 +501,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(12)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY6), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData6, 0, Constants.BinaryData6.Length - 4);
                                     }
                                     else
@@ -527,7 +527,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(13)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY7), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData7, 0, Constants.BinaryData7.Length - 4);
                                     }
                                     else
@@ -553,7 +553,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(14)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY8), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData8, 0, Constants.BinaryData8.Length - 4);
                                     }
                                     else
@@ -579,7 +579,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(15)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY9), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData9, 0, Constants.BinaryData9.Length - 4);
                                     }
                                     else
@@ -605,7 +605,7 @@ namespace NVMeCraft.Hardware
                                 {
                                     if (_ustream.Position % 512 == 0)
                                     {
-                                        _ustream.Write(BitConverter.GetBytes((uint)(16)), 0, 4);
+                                        _ustream.Write(BitConverter.GetBytes((uint)EnumDataPattern.DATAPATTERN_BINARY10), 0, 4);
                                         op = _ustream.WriteAsync(Constants.BinaryData10, 0, Constants.BinaryData10.Length - 4);
                                     }
                                     else

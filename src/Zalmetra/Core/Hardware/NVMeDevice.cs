@@ -418,7 +418,7 @@ namespace Zalmetra.Core.Hardware
             nd.controllerRegs.ASQ.ASQB = phyAddrASQ >> 12;
             (ulong phyAddrACQ, ulong virAddrACQ) = MemoryManager.AllocPermanentMemory(nd.BDFString(), acqSizeInByte, "ACQ");
             nd.controllerRegs.ACQ.ACQB = phyAddrACQ >> 12;
-            Utils._Wait(100);
+            Utils._Wait(DEFINE.NVME_CONTROLLER_ENABLE_DELAY_100);
             //enable controller
             nd.controllerRegs.CC.EN = 1;
             
