@@ -115,7 +115,6 @@ namespace NVMeCraft.Hardware
             }
 
             // Dispose releases nothing; the mapping belongs to whoever supplied pLogi.
-            _ = baseAddressLog;
 
             disposed = true;
         }

@@ -27,7 +27,7 @@ namespace NVMeCraft.Hardware
         int _sizeInByte;
         int _sizeInPage;
 
-        int _pageSize = 4096 * 1;
+        int _pageSize = 4096;
 
         private String _dpType;
         private bool _isPermanent;
@@ -88,7 +88,7 @@ namespace NVMeCraft.Hardware
         // constructor 2 : with byte array for writing
         public DataPointer(String deviceBDF, Byte[] buffer, String prpOrSgl = "PRP")
         {
-            _pageSize = 4096 * 1;
+            _pageSize = 4096;
             _deviceBDF = "";
             lockObject = new Object();
 

@@ -543,11 +543,10 @@ namespace NVMeCraft.Hardware
             }
             set
             {
-                uint val = value;
                 uint regVal = _dev.hwAccess.ReadPciReg32(os - 1, false);
                 // This keeps the low byte of the dword, the revision ID, since maskPI also equals
                 // 0xFF, and places the 24-bit class code above it.
-                regVal = (regVal & maskPI) | (val << 8);
+                regVal = (regVal & maskPI) | (value << 8);
                 _dev.hwAccess.WritePciReg32(os - 1 , regVal, false);
             }
         }

@@ -35,7 +35,7 @@ namespace NVMeCraft.Hardware
         public byte val
         {
             get { return _dev.hwAccess.ReadPciReg8(os); }
-            set { byte tmp = value; _dev.hwAccess.WritePciReg8(os, tmp); }
+            set { _dev.hwAccess.WritePciReg8(os, value); }
         }
         #region Capabilities Pointer
         /// <summary>
@@ -90,14 +90,13 @@ namespace NVMeCraft.Hardware
             {
                 // A 32-bit read is truncated to its low 16 bits, so the upper half of the dword is
                 // dropped here.
-                UInt32 tmp = _dev.hwAccess.ReadPciReg32(os); raw = (ushort)tmp; return raw;
+                raw = (ushort)_dev.hwAccess.ReadPciReg32(os); return raw;
             }
             set
             {
-                UInt16 tmp = value;
-                UInt32 tmp1 = _dev.hwAccess.ReadPciReg32(os);
-                tmp1 = (UInt32)((tmp1 & 0xffff0000) | (UInt32)tmp);
-                _dev.hwAccess.WritePciReg32(os, tmp1);
+                UInt32 regVal = _dev.hwAccess.ReadPciReg32(os);
+                regVal = (regVal & 0xffff0000) | value;
+                _dev.hwAccess.WritePciReg32(os, regVal);
             }
         }
         #region Interrupt Pin
@@ -154,8 +153,7 @@ namespace NVMeCraft.Hardware
             }
             set
             {
-                byte b = value;
-                _dev.hwAccess.WritePciReg8(os, b);
+                _dev.hwAccess.WritePciReg8(os, value);
             }
         }
         #region Minimum Grant
@@ -197,13 +195,11 @@ namespace NVMeCraft.Hardware
         {
             get
             {
-                byte result = _dev.hwAccess.ReadPciReg8(os);
-                return result;
+                return _dev.hwAccess.ReadPciReg8(os);
             }
             set
             {
-                byte b = value;
-                _dev.hwAccess.WritePciReg8(os, b);
+                _dev.hwAccess.WritePciReg8(os, value);
             }
         }
         #region Maximum Latency
@@ -259,7 +255,7 @@ namespace NVMeCraft.Hardware
         public UInt16 val
         {
             get { raw = _dev.hwAccess.ReadPciReg16(_capOffset + os); return raw; }
-            set { UInt16 tmp = value; _dev.hwAccess.WritePciReg16(_capOffset + os, tmp); }
+            set { _dev.hwAccess.WritePciReg16(_capOffset + os, value); }
         }
         #region Next Pointer
         /// <summary>
@@ -339,7 +335,7 @@ namespace NVMeCraft.Hardware
         public UInt16 val
         {
             get { raw = _dev.hwAccess.ReadPciReg16(_capOffset + os); return raw; }
-            set { UInt16 tmp = value; _dev.hwAccess.WritePciReg16(_capOffset + os, tmp); }
+            set { _dev.hwAccess.WritePciReg16(_capOffset + os, value); }
         }
         #region PME_Support
         /// <summary>
@@ -429,7 +425,7 @@ namespace NVMeCraft.Hardware
         public UInt16 val
         {
             get { raw = _dev.hwAccess.ReadPciReg16(_capOffset + os); return raw; }
-            set { UInt16 tmp = value; _dev.hwAccess.WritePciReg16(_capOffset + os, tmp); }
+            set { _dev.hwAccess.WritePciReg16(_capOffset + os, value); }
         }
         #region PME_Status
         /// <summary>

@@ -96,8 +96,7 @@ namespace NVMeCraft.Hardware
             // A Size of 0 means MemAlloc failed, so no index is used up and null is returned.
             if (pcMem.Size == 0)
             {
-                pcMem = null;
-                return pcMem;
+                return null;
             }
 
             PCMems.TryAdd(indexOfPcmem, pcMem);

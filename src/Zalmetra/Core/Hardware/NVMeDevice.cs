@@ -374,7 +374,6 @@ namespace Zalmetra.Core.Hardware
         
         public void SetupNVMeDevice(int asqSize, int acqSize, int numOfIoq, int ioqSize)
         { 
-            NVMeDevice nd = this;
             // These sizes are zero-based because they go straight into AQA. asqSize 31 means 32
             // entries of 64 bytes, 2048 bytes; acqSize 31 means 32 entries of 16 bytes, 512 bytes.
             int acqSizeInByte = (acqSize + 1) * 16;
@@ -382,18 +381,18 @@ namespace Zalmetra.Core.Hardware
            
             // CAP.TO is in 500 ms units, so the wait limit below is TO * 500 ms; TO = 20 allows 10
             // s. On a timeout the method returns and nothing after the wait is done.
-            ulong disableTime =  nd.controllerRegs.CAP.TO;
+            ulong disableTime =  controllerRegs.CAP.TO;
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            nd.controllerRegs.CC.EN = 0;
+            controllerRegs.CC.EN = 0;
             //waiting disabled
             while (true)
             {
                 // Only the polling timer's enable and disable handlers change CtrlStatus. This
                 // loop can therefore end early only while UpdateDeviceStatus keeps the timer
                 // running, and it lags CSTS.RDY by up to one 100 ms tick.
-                if (nd.deviceStatus.CtrlStatus != true)
+                if (deviceStatus.CtrlStatus != true)
                 {
                     sw.Stop();
                     break;
@@ -410,23 +409,23 @@ namespace Zalmetra.Core.Hardware
             }
 
             Utils._Wait(20);
-            nd.controllerRegs.CC.IOSQES = 6;
-            nd.controllerRegs.CC.IOCQES = 4;
-            nd.controllerRegs.AQA.ACQS = (uint)acqSize;
-            nd.controllerRegs.AQA.ASQS = (uint)asqSize;
-            (ulong phyAddrASQ, ulong virAddrASQ) = MemoryManager.AllocPermanentMemory(nd.BDFString(), asqSizeInByte, "ASQ");
-            nd.controllerRegs.ASQ.ASQB = phyAddrASQ >> 12;
-            (ulong phyAddrACQ, ulong virAddrACQ) = MemoryManager.AllocPermanentMemory(nd.BDFString(), acqSizeInByte, "ACQ");
-            nd.controllerRegs.ACQ.ACQB = phyAddrACQ >> 12;
+            controllerRegs.CC.IOSQES = 6;
+            controllerRegs.CC.IOCQES = 4;
+            controllerRegs.AQA.ACQS = (uint)acqSize;
+            controllerRegs.AQA.ASQS = (uint)asqSize;
+            (ulong phyAddrASQ, ulong virAddrASQ) = MemoryManager.AllocPermanentMemory(BDFString(), asqSizeInByte, "ASQ");
+            controllerRegs.ASQ.ASQB = phyAddrASQ >> 12;
+            (ulong phyAddrACQ, ulong virAddrACQ) = MemoryManager.AllocPermanentMemory(BDFString(), acqSizeInByte, "ACQ");
+            controllerRegs.ACQ.ACQB = phyAddrACQ >> 12;
             Utils._Wait(DEFINE.NVME_CONTROLLER_ENABLE_DELAY_100);
             //enable controller
-            nd.controllerRegs.CC.EN = 1;
+            controllerRegs.CC.EN = 1;
             
             // wait for controller enabling
             sw.Restart();
             while (true)
             {
-                if (nd.deviceStatus.CtrlStatus == true)
+                if (deviceStatus.CtrlStatus == true)
                 {
                     sw.Stop();
                     break;
@@ -446,7 +445,7 @@ namespace Zalmetra.Core.Hardware
             SubmissionQueue sq = null;
             // Queue 0 exists only after ControllerEnabled has rebuilt the admin pair, which needs
             // the AQA, ASQ and ACQ values written above. Without it, sq is null on the next line.
-            nd.SubmissionQueues.TryGetValue(0, out sq);
+            SubmissionQueues.TryGetValue(0, out sq);
             AdminCommandLauncher cmdLauncher = sq.cmdLauncher as AdminCommandLauncher;
             cmdLauncher.SetFeature_NumberOfQueues(numOfIoq, numOfIoq);
             // Completion queues are created before submission queues because each Create I/O SQ
@@ -731,8 +730,8 @@ namespace Zalmetra.Core.Hardware
         public void IoCompletionQCreated(EnumAdminCdw0Opcode opc, SQE sqe)
         {
             AdminSqe_CreateIoCompletionQueue asqe = new AdminSqe_CreateIoCompletionQueue(this, 0, sqe.Slot, sqe.baseAddressLog);
-            int qId = (int)(asqe.CDW10_QID); ;
-            ulong qBaseAddr = asqe.PRP1; ;
+            int qId = (int)(asqe.CDW10_QID);
+            ulong qBaseAddr = asqe.PRP1;
             int qSize = (int)(asqe.CDW10_QSIZE);
             Doorbell cqDBL = doorbells.CQDoorbells.Find(b => b.QId == qId);
             if (cqDBL != null)

@@ -95,9 +95,8 @@ namespace Zalmetra.Core.Hardware
 
             var devs = SystemManagement.GetAllDrive();
 
-            foreach (var device in devices)
+            foreach (var dev in devices)
             {
-                SystemManagement.DEVICE_INFO dev = device;
                 if (dev.hardwareId.Contains(offeringCode) && dev.locationInfomation != curLocationInfomation)
                 {
                     curLocationInfomation = dev.locationInfomation;
@@ -148,9 +147,8 @@ namespace Zalmetra.Core.Hardware
 
                     var devs = SystemManagement.GetAllDrive();
 
-                    foreach (var device in devices)
+                    foreach (var dev in devices)
                     {
-                        SystemManagement.DEVICE_INFO dev = device;
                         if (dev.hardwareId.Contains(offeringCode) && (Utils.findSum(dev.locationInfomation) == Utils.findSum(curLocationInfomation)))
                         {
                             curLocationInfomation = dev.locationInfomation;
@@ -228,7 +226,6 @@ namespace Zalmetra.Core.Hardware
         {
             UInt64 logAddress;
             UInt64 phyAddress;
-            UInt64 indexOffset;
 
             // bus is an int, so a busEnd of 255 ends the loop at 256 instead of wrapping as a byte
             // would.
@@ -275,10 +272,9 @@ namespace Zalmetra.Core.Hardware
                                 continue;
                             }
 
-                            indexOffset = offset;
                             // The stored offset is the physical address of the function's config
                             // space, not the mapped one.
-                            lstDevice.Add(new NVMeDevice(indexOffset, (byte)bus, (byte)dev, (byte)func));
+                            lstDevice.Add(new NVMeDevice(offset, (byte)bus, (byte)dev, (byte)func));
                         }
                     }
                 }
@@ -291,8 +287,6 @@ namespace Zalmetra.Core.Hardware
         {
             UInt64 logAddress;
             UInt64 phyAddress;
-
-            UInt64 indexOffset;
 
             for (int bus = busStart; bus < busEnd + 1; bus++)
             {
@@ -328,8 +322,7 @@ namespace Zalmetra.Core.Hardware
                             //NVMe는 Class Code가 010802
                             if (classCode == "010802")
                             {
-                                indexOffset = offset;
-                                lstDevice.Add(new NVMeDevice(indexOffset, (byte)bus, (byte)dev, (byte)func));
+                                lstDevice.Add(new NVMeDevice(offset, (byte)bus, (byte)dev, (byte)func));
                             }
                         }
                     }
