@@ -67,7 +67,7 @@ namespace NVMeCraft.Hardware
 		public void Stop()
 		{
 			_status = false;
-			_Wait(10);
+			Wait(10);
 			timCompletion.Stop();
 		}
 

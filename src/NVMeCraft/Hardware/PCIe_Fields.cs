@@ -41,7 +41,7 @@ namespace NVMeCraft.Hardware
         /// <summary>
         /// The mask is 0xff, so the setter replaces the whole byte after a read of the device.
         /// </summary>
-        public byte VP { get { return (byte)(val & maskCP); } set { val = (byte)((val & ~maskCP) | (value & maskCP)); } }
+        public byte CP { get { return (byte)(val & maskCP); } set { val = (byte)((val & ~maskCP) | (value & maskCP)); } }
         #endregion
 
 

@@ -549,15 +549,15 @@ namespace NVMeCraft.Hardware
 				//
 				//Calculate submission queue head index from completion queue sqhd entry
 				//
-				int cq_phase = (int)_cQDbell.Value;
+				int cq_head = (int)_cQDbell.Value;
 				// Head 0 wraps to the last slot; with a queue of 16, head 0 reads entry 15.
-				int cq_last = cq_phase == 0 ? _cQ.QSize - 1 : cq_phase - 1;
+				int cq_last = cq_head == 0 ? _cQ.QSize - 1 : cq_head - 1;
 				if ((cq_last >= _cQ.QSize) || (cq_last < 0))
 				{
 					return false;
 				}
 
-				int sq_entry_pohead = (int)_cQ.QueueEntries[cq_last].SQHP;
+				int sq_head = (int)_cQ.QueueEntries[cq_last].SQHP;
 
 				//
 				//Add command to submission queue
@@ -567,7 +567,7 @@ namespace NVMeCraft.Hardware
 				// would equal the controller's head. With size 16, tail 15 and head 0, the next
 				// tail 0 equals the head and the submit is refused.
 				int sq_tail = sq_sqtail == _sQ.QSize - 1 ? 0 : sq_sqtail + 1;
-				if (sq_tail == sq_entry_pohead)
+				if (sq_tail == sq_head)
 				{
 					result = false;
 					return result;
@@ -594,21 +594,21 @@ namespace NVMeCraft.Hardware
 				//Calculate submission queue head index from completion queue sqhd entry
 				//
 
-				int cq_phase = (int)_cQDbell.Value;
-				int cq_last = cq_phase == 0 ? _cQ.QSize - 1 : cq_phase - 1;
+				int cq_head = (int)_cQDbell.Value;
+				int cq_last = cq_head == 0 ? _cQ.QSize - 1 : cq_head - 1;
 				if ((cq_last >= _cQ.QSize) || (cq_last < 0))
 				{
 					return false;
 				}
 
-				int sq_entry_pohead = (int)_cQ.QueueEntries[cq_last].SQHP;
+				int sq_head = (int)_cQ.QueueEntries[cq_last].SQHP;
 
 				//
 				//Add command to submission queue
 				//
 				int sq_sqtail = (int)_sQDbell.Value;
 				int sq_tail = sq_sqtail == _sQ.QSize - 1 ? 0 : sq_sqtail + 1;
-				if (sq_tail == sq_entry_pohead)
+				if (sq_tail == sq_head)
 				{
 					return false;
 				}

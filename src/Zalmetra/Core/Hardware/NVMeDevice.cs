@@ -405,10 +405,10 @@ namespace Zalmetra.Core.Hardware
                         return;
                     }
                 }
-                Utils._Wait(DEFINE.CONTROLLER_ENABLED_CHECK_INTERVAL_5);
+                Utils.Wait(DEFINE.CONTROLLER_ENABLED_CHECK_INTERVAL_5);
             }
 
-            Utils._Wait(20);
+            Utils.Wait(20);
             controllerRegs.CC.IOSQES = 6;
             controllerRegs.CC.IOCQES = 4;
             controllerRegs.AQA.ACQS = (uint)acqSize;
@@ -417,7 +417,7 @@ namespace Zalmetra.Core.Hardware
             controllerRegs.ASQ.ASQB = phyAddrASQ >> 12;
             (ulong phyAddrACQ, ulong virAddrACQ) = MemoryManager.AllocPermanentMemory(BDFString(), acqSizeInByte, "ACQ");
             controllerRegs.ACQ.ACQB = phyAddrACQ >> 12;
-            Utils._Wait(DEFINE.NVME_CONTROLLER_ENABLE_DELAY_100);
+            Utils.Wait(DEFINE.NVME_CONTROLLER_ENABLE_DELAY_100);
             //enable controller
             controllerRegs.CC.EN = 1;
             
@@ -438,10 +438,10 @@ namespace Zalmetra.Core.Hardware
                         return;
                     }
                 }
-                Utils._Wait(DEFINE.CONTROLLER_ENABLED_CHECK_INTERVAL_5);
+                Utils.Wait(DEFINE.CONTROLLER_ENABLED_CHECK_INTERVAL_5);
             }
             // create IO submission queues
-            Utils._Wait(20);
+            Utils.Wait(20);
             SubmissionQueue sq = null;
             // Queue 0 exists only after ControllerEnabled has rebuilt the admin pair, which needs
             // the AQA, ASQ and ACQ values written above. Without it, sq is null on the next line.
@@ -688,7 +688,7 @@ namespace Zalmetra.Core.Hardware
             if (sqDBL != null)
             {
                 sqDBL.StopDoorbell();
-                Utils._Wait(10);
+                Utils.Wait(10);
                 doorbells.SQDoorbells.Remove(sqDBL);
             }
 

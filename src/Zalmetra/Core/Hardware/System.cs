@@ -91,13 +91,13 @@ namespace Zalmetra.Core.Hardware
             // Upper-case four-digit hex, for example VID 0x1A2B gives "1A2B".
             string nvmeVid = string.Format("{0:X4}", nvmeDev.systemBusRegs.ID.VID);
             string nvmeDid = string.Format("{0:X4}", nvmeDev.systemBusRegs.ID.DID);
-            string offeringCode = @"PCI\VEN_" + nvmeVid + @"&DEV_" + nvmeDid;
+            string hardwareId = @"PCI\VEN_" + nvmeVid + @"&DEV_" + nvmeDid;
 
             var devs = SystemManagement.GetAllDrive();
 
             foreach (var dev in devices)
             {
-                if (dev.hardwareId.Contains(offeringCode) && dev.locationInfomation != curLocationInfomation)
+                if (dev.hardwareId.Contains(hardwareId) && dev.locationInfomation != curLocationInfomation)
                 {
                     curLocationInfomation = dev.locationInfomation;
                     nvmeDev.driverName = dev.name;
@@ -141,7 +141,7 @@ namespace Zalmetra.Core.Hardware
                 {
                     string nvmeVid = string.Format("{0:X4}", nvme.systemBusRegs.ID.VID);
                     string nvmeDid = string.Format("{0:X4}", nvme.systemBusRegs.ID.DID);
-                    string offeringCode = @"PCI\VEN_" + nvmeVid + @"&DEV_" + nvmeDid;
+                    string hardwareId = @"PCI\VEN_" + nvmeVid + @"&DEV_" + nvmeDid;
 
                     curLocationInfomation = "PCI bus " + nvme.bus.ToString() + ", device " + nvme.device.ToString() + ", function " + nvme.function.ToString();
 
@@ -149,7 +149,7 @@ namespace Zalmetra.Core.Hardware
 
                     foreach (var dev in devices)
                     {
-                        if (dev.hardwareId.Contains(offeringCode) && (Utils.findSum(dev.locationInfomation) == Utils.findSum(curLocationInfomation)))
+                        if (dev.hardwareId.Contains(hardwareId) && (Utils.findSum(dev.locationInfomation) == Utils.findSum(curLocationInfomation)))
                         {
                             curLocationInfomation = dev.locationInfomation;
                             nvme.driverName = dev.name;

@@ -18,11 +18,6 @@ namespace Zalmetra.Core.Utilities
             Delay(ms);
         }
 
-        public static void _Wait(int ms)
-        {
-            Delay(ms);
-        }
-
         /// <summary>
         /// The sum of the numbers in a string: "PCI bus 0, device 2, function 1" gives 3.
         /// </summary>
